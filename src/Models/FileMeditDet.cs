@@ -1,0 +1,9 @@
+namespace PelroLor.Models
+{
+    internal class FileMeditDet
+    {
+        public string name { get; set; }
+        public File[] files { get; set; }
+
+    }
+}

@@ -1,0 +1,20 @@
+namespace PelroLor.Models
+{
+    public class Punish
+    {
+        public string? id { get; set; }
+        public string? designer_name { get; set; }
+        public string? designer_nick_name { get; set; }
+        public string? money { get; set; }
+        public string? content { get; set; }
+        public string? cause { get; set; }
+        public string? result { get; set; }
+        public string? type { get; set; }
+        public string? imgs { get; set; }
+        public string? create_time { get; set; }
+        public string? oid { get; set; }
+        public string? sid { get; set; }
+        public string? order { get; set; }
+        public string? admin_name { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Windows.Documents;
+
+namespace PelroLor
+{
+    public interface IDocumentRenderer
+    {
+        void Render(FlowDocument doc, object data);
+    }
+}
