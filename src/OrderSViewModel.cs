@@ -1,7 +1,6 @@
 using PelroLor.Models;
 using PelroLor.Utils;
 using PelroLor.Views;
-using DryIoc;
 using ImTools;
 using Newtonsoft.Json;
 using Prism.Commands;

@@ -1,7 +1,5 @@
 using Prism.Commands;
-using Prism.Events;
 using Prism.Mvvm;
-using Prism.Regions;
 
 using System;
 using System.Reflection;
@@ -18,6 +16,7 @@ using PelroLor.Models;
 using PelroLor.Utils;
 using System.IO;
 using ImTools;
+using File = System.IO.File;
 
 namespace PelroLor.ViewModels
 {

@@ -1,6 +1,5 @@
 using PelroLor.Models;
 using PelroLor.Utils;
-using DryIoc;
 using Newtonsoft.Json;
 using Prism.Commands;
 using Prism.Mvvm;

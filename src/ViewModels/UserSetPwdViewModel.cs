@@ -1,6 +1,5 @@
 using PelroLor.Models;
 using PelroLor.Utils;
-using DryIoc;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Prism.Commands;

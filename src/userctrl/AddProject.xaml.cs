@@ -12,7 +12,6 @@ using PelroLor.Models;
 using System.Collections;
 using PelroLor.ViewModels;
 using PelroLor.Utils;
-using PelroLor.Service;
 using Newtonsoft.Json;
 using System.Windows.Controls.Primitives;
 using System.Text.Json;
@@ -212,7 +211,7 @@ namespace PelroLor.UserCtrl
             {
                 this.myvm.OrderSave.cate_gdxf = "";
                 mywin = new SelMaterial(this.myvm.OrderSave, null, 1, 0);
-                mywin.Owner = ControlsSearchHelper.GetParentObject<Window>(sender);
+                mywin.Owner = ControlsSearchHelper.GetParentObject<Window>((DependencyObject)sender);
                 retBool = mywin.ShowDialog();
                 retInfor= new string[] { mywin.goods_id, mywin.goods_name,"","", DateTime.Now.ToString("HHmmss") };
                 mywin.Close();
@@ -242,7 +241,7 @@ namespace PelroLor.UserCtrl
             {
                 setedtmp = seted1;
                 SelSys syswin = new SelSys(this.myvm.OrderSave, null, 1);
-                syswin.Owner = ControlsSearchHelper.GetParentObject<Window>(sender);
+                syswin.Owner = ControlsSearchHelper.GetParentObject<Window>((DependencyObject)sender);
                 retBool = syswin.ShowDialog();
                 if (retBool == false)
                 {
@@ -276,7 +275,7 @@ namespace PelroLor.UserCtrl
                 }
                 setedtmp = seted0;
                 mywin = new SelMaterial(this.myvm.OrderSave, null, 1, (isNew==7)?1:0);
-                mywin.Owner = ControlsSearchHelper.GetParentObject<Window>(sender);
+                mywin.Owner = ControlsSearchHelper.GetParentObject<Window>((DependencyObject)sender);
                 retBool = mywin.ShowDialog();
                 if (retBool == false)
                 {
@@ -2514,7 +2513,7 @@ namespace PelroLor.UserCtrl
         }
         public void DealPro(Object sender, RoutedEventArgs e)
         {
-            var WB = ControlsSearchHelper.GetParentObject<ListBoxItem>(sender, ""); ;
+            var WB = ControlsSearchHelper.GetParentObject<ListBoxItem>((DependencyObject)sender, ""); ;
             Material mydemand = (Material)(WB.DataContext);
             string myopt = (sender as Button).Tag.ToString();
             if (myopt == "7")
@@ -2529,7 +2528,7 @@ namespace PelroLor.UserCtrl
                     FunctionHelp.ShowMsgBox("注意！该功能仅对连冠标记（-）的项目有效！", 2);
                     return;
                 }
-                Result retVal = FunctionHelp.ShowPrompt("请输入需排除的牙位", refVal.Substring(0, 1), sender);
+                Result retVal = FunctionHelp.ShowPrompt("请输入需排除的牙位", refVal.Substring(0, 1), (DependencyObject)sender);
                 if ((retVal.msg == null) || (retVal.data == ""))
                 {
                     return;

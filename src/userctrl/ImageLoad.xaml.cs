@@ -7,7 +7,6 @@ using System.Threading;
 using System.Windows.Threading;
 using System;
 using System.IO;
-using Prism.Events;
 
 namespace PelroLor.UserCtrl
 {

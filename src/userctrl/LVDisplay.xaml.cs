@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using ImTools;
-using Prism.Events;
 using static PelroLor.UserCtrl.LVDisplay;
 
 namespace PelroLor.UserCtrl

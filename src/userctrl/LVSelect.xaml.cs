@@ -11,16 +11,16 @@ namespace PelroLor.UserCtrl
         /// <summary>
         /// 数据集合
         /// </summary>
-        private List<LVSelectItemModel> list;
+        private List<LVDisplayItemModel> list;
 
         /// <summary>
         /// DataContext
         /// </summary>
-        public IList<LVSelectItemModel> ItemsSourceData
+        public IList<LVDisplayItemModel> ItemsSourceData
         {
             get
             {
-                return innerTree.ItemsSource as IList<LVSelectItemModel>;
+                return innerTree.ItemsSource as IList<LVDisplayItemModel>;
             }
         }
 
@@ -53,10 +53,10 @@ namespace PelroLor.UserCtrl
                                                      Func<TSource, TId> idSelector,
                                                      Func<TSource, TId> parentIdSelector) where TId : IEquatable<TId>
         {
-            list = new List<LVSelectItemModel>();
+            list = new List<LVDisplayItemModel>();
             foreach (var t in itemsArray.Where(a => object.Equals(default(TId), parentIdSelector(a))))
             {
-                LVSelectItemModel model = new LVSelectItemModel();
+                LVDisplayItemModel model = new LVDisplayItemModel();
                 model.Caption = captionSelector(t).ToString();
                 model.Id = idSelector(t);
                 model.Tag = t;
@@ -78,7 +78,7 @@ namespace PelroLor.UserCtrl
         /// <param name="idSelector"></param>
         /// <param name="parentIdSelector"></param>
         /// <returns></returns>
-        private LVSelectItemModel RecursiveAddChildren<TSource, TId>(LVSelectItemModel parent, IEnumerable<TSource> itemsArray,
+        private LVDisplayItemModel RecursiveAddChildren<TSource, TId>(LVDisplayItemModel parent, IEnumerable<TSource> itemsArray,
                                                                     Func<TSource, string> captionSelector,
                                                                     Func<TSource, TId> idSelector,
                                                                     Func<TSource, TId> parentIdSelector)
@@ -86,7 +86,7 @@ namespace PelroLor.UserCtrl
 
             foreach (var t in itemsArray.Where(a => object.Equals(parent.Id, parentIdSelector(a))))
             {
-                LVSelectItemModel model = new LVSelectItemModel();
+                LVDisplayItemModel model = new LVDisplayItemModel();
                 model.Caption = captionSelector(t);
                 model.Id = idSelector(t);
                 model.Tag = t;
@@ -103,9 +103,9 @@ namespace PelroLor.UserCtrl
         /// 取出当前的Id的字符串集合
         /// </summary>
         /// <returns></returns>
-        private string GetChecked(string ret, List<LVSelectItemModel> myobj)
+        private string GetChecked(string ret, IList<LVDisplayItemModel> myobj)
         {
-            foreach (LVSelectItemModel item in myobj)
+            foreach (LVDisplayItemModel item in myobj)
             {
                 if (item.IsChecked)
                 {

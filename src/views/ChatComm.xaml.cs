@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using PelroLor.UserModels;
 using PelroLor.Utils;
 using PelroLor.UserCtrl;
 using PelroLor.ViewModels;

@@ -15,7 +15,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using PelroLor.Models;
-using PelroLor.Properties;
 using PelroLor.Utils;
 using PelroLor.ViewModels;
 using WebSocket4Net;

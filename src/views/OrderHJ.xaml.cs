@@ -12,7 +12,6 @@ using PelroLor.Models;
 using System.Windows.Interop;
 using ImTools;
 using static System.Net.WebRequestMethods;
-using static PelroLor.Utils.WindowsAPI;
 using PelroLor.UserCtrl;
 
 namespace PelroLor.Views

@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System;
+using File = System.IO.File;
 
 namespace PelroLor.Views
 {

@@ -177,7 +177,7 @@ namespace PelroLor.Views
 
         public async void RefPage()
         {
-            myPageW = FunctionHelp.GetWindow(MainWin);
+            myPageW = FunctionHelp.GetWindow((DependencyObject)MainWin);
             myvm = new OrderTDetailViewModel(OId, DetailType, OrderId) { myPageM = MainWin, myPage = this };
             DataContext = myvm;
             myvm.Loading = 0;

@@ -1,16 +1,10 @@
-using PelroLor.DTL;
 using PelroLor.Models;
 using PelroLor.UserCtrl;
 using PelroLor.Utils;
 using PelroLor.ViewModels;
-using DDTL;
-using DTLClass;
-using ExcelIM;
 using ImTools;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using Prism.Services.Dialogs;
-using Sel;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -544,7 +538,7 @@ namespace PelroLor.Views
             {
                 foreach (Material item in jt1Mate)
                 {
-                    string[] ts = FunctionHelp.f_split((item.Pos!), ",");
+                    var ts = FunctionHelp.f_split((item.Pos!), ",");
                     foreach (string t in ts)
                     {
                         string pre = "AB".IndexOf(t.Substring(0, 1)) == -1 ? "CD" : "AB";
@@ -559,7 +553,7 @@ namespace PelroLor.Views
             {
                 foreach (Material item in jt0Mate)
                 {
-                    string[] ts = FunctionHelp.f_split((item.Pos!), ",");
+                    var ts = FunctionHelp.f_split((item.Pos!), ",");
                     foreach (string t in ts)
                     {
                         string pre = "AB".IndexOf(t.Substring(0, 1)) == -1 ? "CD" : "AB";

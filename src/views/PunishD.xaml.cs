@@ -1,4 +1,3 @@
-using Prism.Controls;
 using PelroLor.ViewModels;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,14 +1,10 @@
-using Prism.Controls;
 using PelroLor.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using PelroLor.Models;
-using PelroLor.Extensions;
 using System.Windows.Media;
-using Dbl.Wpf.AppUpdate;
 using PelroLor.Utils;
-using PrinterManage.common.BarcodePrint;
 using ZXing;
 using ZXing.Common;
 using System.Drawing.Printing;

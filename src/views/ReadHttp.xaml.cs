@@ -8,9 +8,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using PelroLor.Utils;
 using PelroLor.Models;
-using PelroLor.Extensions;
-using DryIoc;
-using PelroLor.Services;
 
 namespace PelroLor.Views
 {

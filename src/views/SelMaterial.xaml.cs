@@ -5,6 +5,7 @@ using Microsoft.Web.WebView2.Core;
 using System;
 using System.Collections;
 using System.Net.Http;
+using System.Windows;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace PelroLor.Views {

@@ -15,6 +15,7 @@ using System.Text;
 using System.Reflection;
 using System.Threading.Tasks;
 using ImTools;
+using OrderReturn = PelroLor.Models.OrderReturn;
 
 namespace PelroLor.ViewModels
 {

@@ -6,7 +6,7 @@ namespace PelroLor.Utils
 {
     class ControlsSearchHelper
     {
-        public static T GetParentObject<T>(DependencyObject obj, string name) where T : FrameworkElement
+        public static T GetParentObject<T>(DependencyObject obj, string name = "") where T : FrameworkElement
         {
             DependencyObject parent = VisualTreeHelper.GetParent(obj);
 
@@ -21,7 +21,7 @@ namespace PelroLor.Utils
             }
             return null;
         }
-        public static T GetChildObject<T>(DependencyObject obj, string name) where T : FrameworkElement
+        public static T GetChildObject<T>(DependencyObject obj, string name = "") where T : FrameworkElement
         {
             if (obj == null)
             {
@@ -55,7 +55,7 @@ namespace PelroLor.Utils
             }
             return null;
         }
-        public static List<T> GetChildObjects<T>(DependencyObject obj, string name) where T : FrameworkElement
+        public static List<T> GetChildObjects<T>(DependencyObject obj, string name = "") where T : FrameworkElement
         {
             DependencyObject child = null;
             List<T> childList = new List<T>();

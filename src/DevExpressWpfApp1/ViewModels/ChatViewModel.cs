@@ -1157,7 +1157,7 @@ namespace PelroLor.ViewModels
                                                         {
                                                             tmpChat.content = tmpc.Replace(".jpeg", ".jpg").Substring(4);
                                                             tmpChat.msg_type = "0";
-                                                            MessagesNew = MessagesNew.Append(FunctionHelp.cloneObjectFn<ChatInfo>(tmpChat));
+                                                            MessagesNew = MessagesNew.Append((ChatInfo)FunctionHelp.cloneObjectFn<ChatInfo>(tmpChat));
                                                             tmpci = tmpci.Replace(tmpChat.content, "");
                                                         }
                                                         tmpChat.content = "http" + tmpci;

@@ -4,7 +4,6 @@ using PelroLor.Utils;
 using PelroLor.Views;
 using Newtonsoft.Json;
 using Prism.Commands;
-using Prism.Ioc;
 using Prism.Mvvm;
 using System.Collections;
 using System;

@@ -256,7 +256,7 @@ namespace PelroLor.Utils
         /// 判断字符串主要是逗号还是-是否包含指定val
         /// </summary>
         /// <returns></returns>
-        public static bool Contain(string val, string strs, string split)
+        public static bool Contain(string val, string strs, string split = ",")
         {
             if (f_split(strs, split).Contains(val))
             {
@@ -334,7 +334,7 @@ namespace PelroLor.Utils
         /// 字符串分拆
         /// </summary>
         /// <param name="findStr"></param>
-        public static ArrayList f_split(string findStr, string replaceStr)
+        public static ArrayList f_split(string findStr, string replaceStr = ",")
         {
             if (string.IsNullOrEmpty(findStr))
             {
@@ -578,7 +578,7 @@ namespace PelroLor.Utils
         /// </summary>
         /// <param name="_val"></param>
         /// <param name="_exclude"></param> 
-        public static int ComputeNum(string _val, string _exclude)
+        public static int ComputeNum(string _val, string _exclude = "")
         {
             if (string.IsNullOrEmpty(_exclude))
             {
@@ -1055,7 +1055,7 @@ namespace PelroLor.Utils
         /// <summary>
         /// 向first窗口发出MsgBox去调用
         /// </summary> 
-        public static void ShowMsgBox(string msg, int second)
+        public static void ShowMsgBox(string msg, int second = 2)
         {
             try
             {
@@ -1077,7 +1077,7 @@ namespace PelroLor.Utils
         /// <summary>
         /// 向first窗口发出MsgBox去调用
         /// </summary> 
-        public static void ShowAlert(string msg, int second)
+        public static void ShowAlert(string msg, int second = 2)
         {
             try
             {
@@ -1426,7 +1426,7 @@ namespace PelroLor.Utils
         /// <summary>
         /// 锁定按钮1秒后置按钮为可用
         /// </summary>
-        public static void preventSec(object sender, bool setEnable)
+        public static void preventSec(object sender, bool setEnable = true)
         {
             try
             {
@@ -1544,7 +1544,7 @@ namespace PelroLor.Utils
         /// <summary>
         /// 隐藏主窗口等待层
         /// </summary> 
-        public static void hideWait(System.Windows.Window mywin, string myTitle)
+        public static void hideWait(System.Windows.Window mywin, string myTitle = "")
         {
             if (mywin == null || waitPause == true)
             {
@@ -1892,7 +1892,7 @@ namespace PelroLor.Utils
         /// <summary>
         /// 是否在线
         /// </summary> 
-        public static bool CheckOnLine(int resCode)
+        public static bool CheckOnLine(int resCode = -1)
         {
             if (resCode == 1)
             {
@@ -2065,7 +2065,7 @@ namespace PelroLor.Utils
         /// </summary>
         /// <param name="mylist"></param>
         /// <returns></returns>
-        public static string ArrToStr(ArrayList mylist, string sep)
+        public static string ArrToStr(ArrayList mylist, string sep = ",")
         {
             return string.Join(sep, ((string[])mylist.ToArray(Type.GetType("System.String"))));
         }
@@ -2235,7 +2235,7 @@ namespace PelroLor.Utils
         /// <summary>
         ///删除文件包括文件夹
         /// </summary>
-        public static void f_del_dir2(string root, int involve, int days)
+        public static void f_del_dir2(string root, int involve = 0, int days = 0)
         {
             if (!Directory.Exists(root)) return;
             string[] files = Directory.GetFiles(root);//获取根目录下的文件
@@ -3301,7 +3301,7 @@ namespace PelroLor.Utils
             }
             return _val;
         }
-        public static string lgDis(string range, string zztype)
+        public static string lgDis(string range, string zztype = "")
         {
             if (string.IsNullOrEmpty(range))
             {

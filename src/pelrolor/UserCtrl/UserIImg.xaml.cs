@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Threading;
 using PelroLor.Utils;
-using PelroLor.Model.ws;
 
 namespace PelroLor.UserCtrl
 {

@@ -1,4 +1,3 @@
-using PelroLor.Model.ws;
 using PelroLor.Utils;
 using PelroLor.Views;
 using System.Threading;

@@ -1,16 +1,12 @@
 using PelroLor.Utils;
-using DryIoc;
 using ImTools;
 using LiveCharts;
-using LiveCharts.Configurations;
 using LiveCharts.Defaults;
 using LiveCharts.Wpf;
-using LiveCharts.Wpf.Charts.Base;
 using Microsoft.Expression.Interactivity.Core;
 using Newtonsoft.Json;
 using Prism.Commands;
 using Prism.Mvvm;
-using Prism.Regions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -3,7 +3,6 @@ using Microsoft.Expression.Interactivity.Core;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Prism.Commands;
-using Prism.Ioc;
 using Prism.Mvvm;
 using System;
 using System.Collections;

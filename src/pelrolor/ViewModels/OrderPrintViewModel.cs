@@ -227,7 +227,7 @@ namespace PelroLor.ViewModels
                             jt1Mat = new Material[0];
                         if (p.chi_type != "1" && p.chi_type != "0")
                             p.tooth = LgDis(p.tooth);
-                        foreach (var mySel in FunctionHelp.f_split(p.tooth, ","))
+                        foreach (string mySel in FunctionHelp.f_split(p.tooth, ","))
                         {
                             string sel = ("AB".IndexOf(mySel.Substring(0, 1)) == -1 ? "CD" : "AB");
                             if (!jtB[sel].Contains(mySel))

@@ -16,6 +16,7 @@ using System.Text;
 using ImTools;
 using System.Windows.Controls;
 using System.Windows.Input;
+using OrderReturn = PelroLor.Models.OrderReturn;
 
 namespace PelroLor.ViewModels
 {

@@ -1,4 +1,3 @@
-using PelroLor.Bll;
 using PelroLor.Models;
 using PelroLor.Utils;
 using Newtonsoft.Json;

@@ -34,7 +34,7 @@ namespace PelroLor.Views
             this.UserName = txtusername.Text.Trim();
             if (string.IsNullOrEmpty(this.UserName) || string.IsNullOrEmpty(this.Name))
             {
-                FunctionHelp.ShowMsgBox("请先录入基本信息！",  MsgBoxType.msgErr);
+                FunctionHelp.ShowMsgBox("请先录入基本信息！", 2);
                 return;
             }
 

@@ -1,7 +1,6 @@
 using PelroLor.Models;
 using PelroLor.Utils;
 using PelroLor.ViewModels;
-using Prism.Ioc;
 using System;
 using System.Windows;
 using System.Windows.Controls;

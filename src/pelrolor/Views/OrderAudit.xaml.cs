@@ -22,7 +22,6 @@ using System.Windows.Controls.Primitives;
 using System.Net.NetworkInformation;
 using System.Windows.Input.StylusPlugIns;
 using System.Text.Json.Nodes;
-using PelroLor.Api;
 
 namespace PelroLor.Views
 {

@@ -287,7 +287,7 @@ namespace PelroLor.Views
             jtB0 = new Dictionary<string, ArrayList> { { "AB", new ArrayList() }, { "CD", new ArrayList() } };
             foreach (var item in jt1Mate)
             {
-                foreach (var pp in FunctionHelp.f_split(item.Pos, ","))
+                foreach (string pp in FunctionHelp.f_split(item.Pos, ","))
                 {
                     var type = "AB".IndexOf(pp.Substring(0, 1)) == -1 ? "CD" : "AB";
                     if (!jtB1[type].Contains(pp))
@@ -298,7 +298,7 @@ namespace PelroLor.Views
             }
             foreach (var item in jt0Mate)
             {
-                foreach (var pp in FunctionHelp.f_split(item.Pos, ","))
+                foreach (string pp in FunctionHelp.f_split(item.Pos, ","))
                 {
                     var type = "AB".IndexOf(pp.Substring(0, 1)) == -1 ? "CD" : "AB";
                     if (!jtB0[type].Contains(pp))

@@ -13,7 +13,6 @@ using PelroLor.UserCtrl;
 using System.IO;
 using PelroLor.ViewModels;
 using PelroLor.Models;
-using PelroLor.Enums;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;
 using ImTools;
 using System.Threading.Tasks;

@@ -494,7 +494,7 @@ namespace PelroLor.Views
             {
                 foreach (Material ms in jt1Mate)
                 {
-                    string[] va1 = FunctionHelp.f_split(ms.Pos, ",");
+                    var va1 = FunctionHelp.f_split(ms.Pos, ",");
                     foreach (string v in va1)
                     {
                         string pre = ("AB".IndexOf(v.Substring(0, 1)) == -1) ? "CD" : "AB";
@@ -510,7 +510,7 @@ namespace PelroLor.Views
             {
                 foreach (Material ms in jt0Mate)
                 {
-                    string[] va0 = FunctionHelp.f_split(ms.Pos, ",");
+                    var va0 = FunctionHelp.f_split(ms.Pos, ",");
                     foreach (string v in va0)
                     {
                         string pre = ("AB".IndexOf(v.Substring(0, 1)) == -1) ? "CD" : "AB";

@@ -1,14 +1,11 @@
 using PelroLor.Models;
 using PelroLor.Utils;
 using PelroLor.Views;
-using DryIoc;
 using ImTools;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Prism.Commands;
-using Prism.Ioc;
 using Prism.Mvvm;
-using Prism.Regions;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows;
 using Prism.Commands;
-using Prism.Ioc;
 using Prism.Mvvm;
 using Prism;
 using Microsoft.Win32;

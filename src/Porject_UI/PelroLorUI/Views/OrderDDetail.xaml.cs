@@ -1,11 +1,6 @@
 using PelroLor.Utils;
 using PelroLor.ViewModels;
 using LiveCharts;
-using LiveCharts.Charts;
-using LiveCharts.Definitions.Charts;
-using LiveCharts.Definitions.Series;
-using LiveCharts.Dtos;
-using LiveCharts.Helpers;
 using LiveCharts.Wpf;
 using System;
 using System.Collections;

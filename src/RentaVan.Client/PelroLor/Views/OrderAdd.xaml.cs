@@ -19,6 +19,7 @@ using System.Printing;
 using System.Windows.Controls.Primitives;
 using System.Data;
 using System.Collections.Generic;
+using File = System.IO.File;
 
 namespace PelroLor.Views
 {

@@ -247,7 +247,7 @@ namespace PelroLor.ViewModels
                             item.singleProject = item.project[0];
                             for (int i = 1; i < item.project.Length; i++)
                             {
-                                tempItem2 = (OrderInfo)FunctionHelp.cloneObjectFn(item);
+                                tempItem2 = (OrderInfo)FunctionHelp.cloneObjectFn<OrderInfo>(item);
                                 tempItem2.singleProject = item.project[i];
                                 tempItem = tempItem.Append(tempItem2);
                             }

@@ -4,7 +4,6 @@ using PelroLor.Views;
 using ImTools;
 using Newtonsoft.Json;
 using Prism.Commands;
-using Prism.Events;
 using Prism.Mvvm;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using PelroLor.Models;
-using PelroLor.ParamViews;
 using PelroLor.Utils;
 using PelroLor.Views;
-using PelroLor.Views.PopWind;
 using ImTools;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -21,6 +19,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
+using OrderReturn = PelroLor.Models.OrderReturn;
 
 namespace PelroLor.ViewModels
 {
@@ -1745,7 +1744,7 @@ namespace PelroLor.ViewModels
             string result = LgDis0(range, ref myarr, myarr[0].ToString());
             if (result.IndexOf("-") >= 0)
             {
-                string[] mySplit = FunctionHelp.splitA(result);
+                var mySplit = FunctionHelp.splitA(result);
                 foreach (string m in mySplit)
                 {
                     range = range.Replace("," + m, "").Replace(m + ",", "").Replace(m, "");
@@ -1787,12 +1786,12 @@ namespace PelroLor.ViewModels
             }
             if (result1 != "" || result2 != "")
             {
-                string[] mySplit1 = FunctionHelp.splitA(result1);
+                var mySplit1 = FunctionHelp.splitA(result1);
                 foreach (string m in mySplit1)
                 {
                     result = result.Replace("," + m, "").Replace(m + ",", "").Replace(m, "");
                 }
-                string[] mySplit2 = FunctionHelp.splitA(result2);
+                var mySplit2 = FunctionHelp.splitA(result2);
                 foreach (string m in mySplit2)
                 {
                     result = result.Replace("," + m, "").Replace(m + ",", "").Replace(m, "");

@@ -15,6 +15,7 @@ using System.Windows.Threading;
 using System.Reflection;
 using System.Collections;
 using System.Runtime.CompilerServices;
+using File = System.IO.File;
 
 namespace PelroLor.ViewModels
 {

@@ -3,7 +3,6 @@ using PelroLor.Utils;
 using PelroLor.Views;
 using Newtonsoft.Json;
 using Prism.Commands;
-using Prism.Ioc;
 using Prism.Mvvm;
 using System;
 using System.Web;

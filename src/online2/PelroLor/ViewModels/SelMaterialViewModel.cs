@@ -1,8 +1,6 @@
 using Newtonsoft.Json;
 using Prism.Commands;
-using Prism.Events;
 using Prism.Mvvm;
-using Prism.Services.Dialogs;
 using PelroLor.Models;
 using PelroLor.Utils;
 using ImTools;

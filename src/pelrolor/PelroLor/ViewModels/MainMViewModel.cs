@@ -38,15 +38,14 @@ using System.Windows.Documents;
 using Microsoft.Web.WebView2.Wpf;
 using System.Windows.Media.Animation;
 using System.Net.Http.Headers;
-using Prism.Events;
-using DryIoc;
 using System.Threading.Channels;
 using PelroLor.ViewModels;
-using PelroLor.Views.Sel;
 using System.Windows.Resources;
 using Microsoft.Win32;
 using System.IO.Packaging;
 using System.Windows.Xps.Packaging;
+using File = System.IO.File;
+using Result = PelroLor.Utils.Result;
 
 namespace PelroLor.ViewModels
 {

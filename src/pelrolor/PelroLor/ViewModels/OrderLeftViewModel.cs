@@ -12,7 +12,6 @@ using PelroLor.Utils;
 using PelroLor.Views;
 using System.Collections;
 using ImTools;
-using DTSoft.Core;
 using System.Reflection;
 using PelroLor.UserCtrl;
 using System.Collections.Generic;

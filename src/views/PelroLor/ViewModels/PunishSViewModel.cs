@@ -9,6 +9,7 @@ using System.Collections;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using Punish = PelroLor.Models.Punish;
 
 namespace PelroLor.ViewModels
 {

@@ -934,7 +934,7 @@ namespace PelroLor.Views
                     if (myvm.UserType == "2")
                     {
                         FunctionHelp.CloseOpen("ProductLPg");
-                        FunctionHelp.showInfo2(new ProductL("0"), this);
+                        FunctionHelp.showInfo2(new ProductL("0", LoginInfo.CurrentUser.company), this);
                     }
                     if (myvm.UserType == "4")
                     {

@@ -1,11 +1,7 @@
-using PelroLor.Core;
 using PelroLor.Models;
 using PelroLor.Utils;
 using PelroLor.ViewModels;
-using PelroLor.ViewModels.Commands;
-using PelroLor.ViewModels.Navigations;
 using PelroLor.Views;
-using DryIoc;
 using Newtonsoft.Json;
 using System;
 using System.Net.Http;
@@ -64,7 +60,7 @@ namespace PelroLor.Views
             {
                 if (dep is DataGridRow)  // 如果鼠标下面是DataGridRow所定义项，就进入if块
                 {
-                    Punish rowView = (Punish)((DataGridRow)dep).DataContext;
+                    Models.Punish rowView = (Models.Punish)((DataGridRow)dep).DataContext;
                     if (rowView != null)
                     {
                         FunctionHelp.CloseOpen("PunishDPg");

@@ -1,9 +1,6 @@
-using PelroLor.Core;
 using PelroLor.Models;
 using PelroLor.Utils;
 using PelroLor.ViewModels;
-using PelroLor.ViewModels.Commands;
-using PelroLor.ViewModels.Navigations;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,0 +1,9 @@
+namespace PelroLor.Models
+{
+    /// <summary>
+    /// 会议账号
+    /// </summary>
+    public class MeetInfo
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace PelroLor.Models
+{
+    /// <summary>
+    /// 按小时统计
+    /// </summary>
+    public class TjNumInfo
+    {
+    }
+}

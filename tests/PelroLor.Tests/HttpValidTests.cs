@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using Newtonsoft.Json.Linq;
+using PelroLor.Utils;
+using Xunit;
+
+namespace PelroLor.Tests
+{
+    /// <summary>
+    /// HttpValid against a loopback peer named by AutoUpdater.config beside the test assembly.
+    /// </summary>
+    public class HttpValidTests
+    {
+        private static void PointConfigAt(string postUri, string uploadUri = null)
+        {
+            new Config { PostUri = postUri, UploadUri = uploadUri ?? postUri }
+                .SaveConfig(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AutoUpdater.config"));
+            HttpValid.Init();
+        }
+
+        [Fact]
+        public void PostSendsBodyAndTokenToTheConfiguredServerAndReadsTheResult()
+        {
+            using var server = new LoopbackServer(200, "{\"code\":1,\"msg\":\"ok\",\"data\":{\"token\":\"t1\"},\"time\":\"1700000000\"}");
+            PointConfigAt(server.Address);
+
+            Result res = HttpValid.HttpPost("/pc/user/login", "tk", "{\"username\":\"a\"}", 5);
+
+            Assert.Equal("POST", server.Method);
+            Assert.Equal("/pc/user/login", server.PathAndQuery);
+            Assert.Equal("tk", server.Token);
+            Assert.StartsWith("application/json", server.ContentType);
+            Assert.Equal("{\"username\":\"a\"}", server.Body);
+            Assert.Equal(1, res.code);
+            Assert.Equal("t1", ((JObject)res.data)["token"].ToString());
+            Assert.Equal("1700000000", res.time);
+        }
+
+        [Fact]
+        public void GetKeepsTheQueryAndAServerRefusalComesBackAsCodeZero()
+        {
+            using var server = new LoopbackServer(200, "{\"code\":0,\"msg\":\"no right\"}");
+            PointConfigAt(server.Address);
+
+            Result res = HttpValid.HttpGet("/api/doctor/list?keyword=&size=10&page=2", "tk", 5);
+
+            Assert.Equal("GET", server.Method);
+            Assert.Equal("/api/doctor/list?keyword=&size=10&page=2", server.PathAndQuery);
+            Assert.Equal(0, res.code);
+            Assert.Equal("no right", res.msg);
+        }
+
+        [Fact]
+        public void AnHttpErrorStatusIsAnErrorResult()
+        {
+            using var server = new LoopbackServer(500, "boom");
+            PointConfigAt(server.Address);
+
+            Result res = HttpValid.HttpPost("/pc/order/getList", "tk", "{}", 5);
+
+            Assert.Equal(0, res.code);
+            Assert.Contains("(500)", res.msg);
+        }
+
+        [Fact]
+        public void ARefusedConnectionIsAnErrorResult()
+        {
+            PointConfigAt("http://127.0.0.1:" + LoopbackServer.FreePort());
+
+            Result res = HttpValid.HttpPost("/pc/user/login", "", "{}", 5);
+
+            Assert.Equal(0, res.code);
+            Assert.False(string.IsNullOrEmpty(res.msg));
+        }
+
+        [Fact]
+        public void UploadPostsTheFileToTheUploadServerAndReturnsTheRawReply()
+        {
+            using var server = new LoopbackServer(200, "{\"code\":1,\"data\":{\"filepath\":\"http://f/a.png\"}}");
+            PointConfigAt("http://127.0.0.1:1", server.Address);
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "scan-bytes");
+
+            string reply = HttpValid.HttpUpload("/api/common/upload?serverPath=user/x&name=a.png", file, "filename", 5);
+
+            Assert.Equal("/api/common/upload?serverPath=user/x&name=a.png", server.PathAndQuery);
+            Assert.StartsWith("multipart/form-data", server.ContentType);
+            Assert.Contains("name=filename", server.Body);
+            Assert.Contains("scan-bytes", server.Body);
+            Assert.Contains("http://f/a.png", reply);
+        }
+    }
+}
