@@ -104,7 +104,7 @@ namespace PelroLor.Views
         {
             LoginM aa = new LoginM();
 
-            MainM aaa = FunctionHelp.GetWindow(this).Owner as MainM;
+            Window aaa = FunctionHelp.GetWindow(this).Owner;
             FunctionHelp.showInfo2(aa, this);
             aaa.Close();
         }

@@ -26,7 +26,7 @@ namespace PelroLor.Views
         private void Cancel(object sender, RoutedEventArgs e)
         {
             LoginM userL = new LoginM();
-            MainM splashWindow = FunctionHelp.GetWindow(this).Owner as MainM;
+            Window splashWindow = FunctionHelp.GetWindow(this).Owner;
             //重新登录
             FunctionHelp.showInfo2(userL, this);
             splashWindow.Close();

@@ -357,6 +357,7 @@ namespace PelroLor.ViewModels
             //用户注册
             SignMobile = "";
             SignCode = "";
+            SignName = ""; SignCompany = ""; SmsCode = "";
             isSign = 0;
 
             MyCmd = new Prism.Commands.DelegateCommand<object>(OnCmd);
@@ -487,7 +488,7 @@ namespace PelroLor.ViewModels
             int outtime = 30;
 
             string[] Key = { "type", "mobile" };
-            string[] Value = { "0", SignMobile };
+            string[] Value = { "0", SignName };
             string postBody = FunctionHelp.f_get_postbody(Key, Value);
             Result result = null;
 
