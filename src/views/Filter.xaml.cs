@@ -25,6 +25,7 @@ namespace PelroLor.Views
             InitializeComponent();
             myvm = new FilterViewModel(_atype, _title, _value, _text, _param);
             DataContext = myvm;
+            myvm.myPage = this;
             Atype = _atype;
             if (Atype == "2" || Atype == "3")
             {
