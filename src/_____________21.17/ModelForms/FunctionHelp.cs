@@ -1872,10 +1872,15 @@ namespace PelroLor.Utils
                 }
                 else
                 {
-                    string tmp = bodyv[i].ToString().Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
+                    string tmp = bodyv[i].ToString();
+                    if (tmp.IndexOf("{") != 0 && tmp.IndexOf("[") != 0)
+                    {
+                        tmp = tmp.Replace("\\", "\\\\").Replace("\"", "\\\"");
+                    }
+                    tmp = tmp.Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
                     if (tmp.IndexOf("{") == 0 || tmp.IndexOf("[") == 0)
                     {
-                        b1.Append(tmp);
+                        b1.Append(tmp.Replace("null", "\"\""));
                     }
                     else
                     {
@@ -1886,7 +1891,7 @@ namespace PelroLor.Utils
                 }
             }
             b1.Append("}");
-            return b1.Replace("null", "\"\"").ToString();
+            return b1.ToString();
         }
 
         /// <summary>
@@ -1977,7 +1982,7 @@ namespace PelroLor.Utils
                     return false;
                 }
             }
-            return Regex.IsMatch(input, @"^[1]+[3,4,5,7,8,9]+\d{9}"); ;
+            return Regex.IsMatch(input, @"^[1]+[345789]+\d{9}"); ;
         }
 
         /// <summary>
@@ -2083,7 +2088,7 @@ namespace PelroLor.Utils
         /// <summary>
         /// 寻找第一个T类型父对象
         /// </summary> 
-        public static T FindVisualChild<T>(DependencyObject parent) where T : DependencyObject
+        public static T FindVisualChild<T>(DependencyObject parent) where T : class
         {
             if (parent == null) return null;
 
