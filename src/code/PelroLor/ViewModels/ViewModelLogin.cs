@@ -938,6 +938,12 @@ namespace PelroLor.ViewModels
                 w.Show();
                 w.Activate();
             }
+            else if (UserType == "4" && LoginInfo.CurrentUser.yy_id == LoginInfo.CurrentUser.id)
+            {
+                PelroLor.Views.MainG w = new PelroLor.Views.MainG();
+                w.Show();
+                w.Activate();
+            }
             else
             {
                 PelroLor.Views.MainM w = new PelroLor.Views.MainM();
