@@ -9,6 +9,7 @@ namespace PelroLor.Tests
     /// <summary>
     /// HttpValid against a loopback peer named by AutoUpdater.config beside the test assembly.
     /// </summary>
+    [Collection("AutoUpdater.config")]
     public class HttpValidTests
     {
         private static void PointConfigAt(string postUri, string uploadUri = null)
