@@ -94,7 +94,7 @@ namespace PelroLor.Views
             {
                 if (obj is DataGridRow)
                 {
-                    OrderInfo sm = (OrderInfo)(((DataGridRow)obj).DataContext);
+                    OrderInfo sm = ((DataGridRow)obj).DataContext as OrderInfo;
                     if (sm == null || string.IsNullOrEmpty(sm.audit_id))
                     {
                         break;

@@ -180,8 +180,12 @@ namespace PelroLor.ViewModels
             }
             else if (name == "btnExport")
             {
+                string fName = FunctionHelp.DownGet("恒久数据.xlsx");
+                if (fName == "") return;
+                FunctionHelp.showWait(myPage, "");
                 BillAll = null;
                 MultiSearch(-1);
+                dealdown(fName);
             }
         }
 
