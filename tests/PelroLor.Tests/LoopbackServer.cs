@@ -4,6 +4,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using Xunit;
+
+// The tests share AutoUpdater.config beside the assembly and LoginInfo.CurrentUser, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace PelroLor.Tests
 {

@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using PelroLor.Utils;
+using PelroLor.ViewModels;
+using Xunit;
+
+namespace PelroLor.Tests
+{
+    /// <summary>
+    /// The auditor workspace (account type 9): the requests the view models send to a loopback peer
+    /// (their replies pass through FunctionHelp.CheckOnLine, which names WPF types and cannot run here).
+    /// </summary>
+    public class AuditorTests
+    {
+        private static void PointConfigAt(string address)
+        {
+            new Config { PostUri = address, UploadUri = address, ServerD = address }
+                .SaveConfig(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AutoUpdater.config"));
+        }
+
+        private static MainViewModel NewMain(string userId)
+        {
+            // not "9" and not on duty: the constructor then asks nothing of the server
+            LoginInfo.CurrentUser = new LoginInfo { id = userId, UserType = "0", is_show = "0", post_token = "tk", audio = "0" };
+            return new MainViewModel();
+        }
+
+        [Fact]
+        public void OrdersByStatusAskTheAuditListForTheMenuStatusAndPage()
+        {
+            using var server = new LoopbackServer(200, "{\"code\":1,\"data\":{\"total\":25,\"data\":[{\"id\":\"7\",\"status\":\"9\"}]}}");
+            PointConfigAt(server.Address);
+            LoginInfo.CurrentUser = new LoginInfo { post_token = "tk" };
+            var vm = new OrderCxViewModel("9-1") { KeyWord = "li", StartTime = "2024-01-01", EndTime = "2024-01-31" };
+
+            vm.MultiSearch(2);
+
+            Assert.Equal("POST", server.Method);
+            Assert.Equal("/pc/audit/getOrderList?keywords=li&key_type=1&size=12&page=2&sid=0&status=9-1&start_time=2024-01-01&end_time=2024-01-31", server.PathAndQuery);
+        }
+
+        [Fact]
+        public void DesignerListSendsNameTryoutAndPage()
+        {
+            using var server = new LoopbackServer(200, "{\"code\":1,\"data\":{\"total\":11,\"data\":[{\"id\":\"3\",\"nick_name\":\"w\"}]}}");
+            PointConfigAt(server.Address);
+            LoginInfo.CurrentUser = new LoginInfo { post_token = "tk" };
+            var vm = new DesignViewModel { Keywords = "wang", IsTryout = 1 };
+
+            vm.GetDesigner(3);
+
+            Assert.Equal("/pc/audit/getDesignerPageList", server.PathAndQuery);
+            Assert.Equal("{\"page\":\"3\",\"size\":\"10\",\"name\":\"wang\",\"is_tryout\":\"1\"}", server.Body);
+        }
+
+        [Fact]
+        public void DutyAsksWhoIsOnDutyForTheAuditor()
+        {
+            var vm = NewMain("5");
+            using var server = new LoopbackServer(200, "{\"code\":1,\"data\":{\"id\":\"5\",\"name\":\"Li\"}}");
+            PointConfigAt(server.Address);
+
+            vm.GetDuty().Wait();
+
+            Assert.Equal("/pc/audit/getDuty", server.PathAndQuery);
+            Assert.Equal("{\"id\":\"5\"}", server.Body);
+        }
+
+        [Fact]
+        public void OrderTipsAskFromTheLastStartTime()
+        {
+            var vm = NewMain("5");
+            using var server = new LoopbackServer(200, "{\"code\":1,\"data\":{\"take_num\":0},\"time\":\"1700000000\"}");
+            PointConfigAt(server.Address);
+
+            vm.GetAlertOrder().Wait();
+
+            Assert.Equal("/pc/index/getTips", server.PathAndQuery);
+            Assert.Equal("{\"start_time\":\"\"}", server.Body);
+        }
+    }
+}
