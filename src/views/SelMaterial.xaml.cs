@@ -108,7 +108,7 @@ namespace PelroLor.Views {
                 temp = temp.Replace(",1", ",A").Replace(",2", ",B").Replace("-1", "-A").Replace("-2", "-B");
             }
             if (UpDown == "CD" || UpDown == "") {
-                temp = temp.Replace(",3", ",C").Replace(",4", ",D").Replace("-3", "-C").Replace("-4", "-D");
+                temp = temp.Replace(",4", ",C").Replace(",3", ",D").Replace("-4", "-C").Replace("-3", "-D");
             }
             if (temp.Length == 1) {
                 if (temp == "," || temp == "-") {
@@ -118,7 +118,7 @@ namespace PelroLor.Views {
                         temp = temp.Replace("1", "A").Replace("2", "B");
                     }
                     if (UpDown == "CD" || UpDown == "") {
-                        temp = temp.Replace("3", "C").Replace("4", "D");
+                        temp = temp.Replace("4", "C").Replace("3", "D");
                     }
                 }
                 if (FunctionHelp.ChkIsNumber(temp)) {

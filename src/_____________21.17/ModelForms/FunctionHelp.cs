@@ -2083,7 +2083,7 @@ namespace PelroLor.Utils
         /// <summary>
         /// 寻找第一个T类型父对象
         /// </summary> 
-        public static T FindVisualChild<T>(DependencyObject parent) where T : DependencyObject
+        public static T FindVisualChild<T>(DependencyObject parent) where T : class
         {
             if (parent == null) return null;
 
