@@ -69,6 +69,9 @@ namespace PelroLor.Views {
             goods_id = (sender as System.Windows.Controls.RadioButton).Tag.ToString();
             goods_name = (sender as System.Windows.Controls.RadioButton).Content.ToString();
         }
+        private void Chi_Click(object sender, System.Windows.RoutedEventArgs e) {
+            myvm.ChiType = (sender as System.Windows.Controls.RadioButton).Tag.ToString();
+        }
         private void Cell4_Click(object sender, System.Windows.RoutedEventArgs e) {
             SelMaterialViewModel vm_ = DataContext as SelMaterialViewModel;
             Result ret = FunctionHelp.ShowFilter("2", "承接加工厂：", vm_.orderSave.fid, vm_.orderSave.factory_name, vm_.orderSave.clinic_id, this);

@@ -129,6 +129,7 @@ namespace PelroLor.Views
             if (myvm.Clinics.Length < 1) return;
             myvm.ClinicName = ((ComboBox)sender).Text.Trim();
             txtVal.Text = ((AuditInfo)(((ComboBox)sender).SelectedItem)).desc;
+            myvm.OrderSave.clinic_id = ((AuditInfo)(((ComboBox)sender).SelectedItem)).id;
             myvm.OrderSave.marks = txtVal.Text;
             if (oclinicName == myvm.ClinicName) return;
             this.myvm.MyFactory = null;
