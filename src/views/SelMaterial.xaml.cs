@@ -69,6 +69,9 @@ namespace PelroLor.Views {
             goods_id = (sender as System.Windows.Controls.RadioButton).Tag.ToString();
             goods_name = (sender as System.Windows.Controls.RadioButton).Content.ToString();
         }
+        private void Chi_Click(object sender, System.Windows.RoutedEventArgs e) {
+            myvm.ChiType = (sender as System.Windows.Controls.RadioButton).Tag.ToString();
+        }
         private void Cell4_Click(object sender, System.Windows.RoutedEventArgs e) {
             SelMaterialViewModel vm_ = DataContext as SelMaterialViewModel;
             Result ret = FunctionHelp.ShowFilter("2", "承接加工厂：", vm_.orderSave.fid, vm_.orderSave.factory_name, vm_.orderSave.clinic_id, this);
@@ -108,7 +111,7 @@ namespace PelroLor.Views {
                 temp = temp.Replace(",1", ",A").Replace(",2", ",B").Replace("-1", "-A").Replace("-2", "-B");
             }
             if (UpDown == "CD" || UpDown == "") {
-                temp = temp.Replace(",3", ",C").Replace(",4", ",D").Replace("-3", "-C").Replace("-4", "-D");
+                temp = temp.Replace(",4", ",C").Replace(",3", ",D").Replace("-4", "-C").Replace("-3", "-D");
             }
             if (temp.Length == 1) {
                 if (temp == "," || temp == "-") {
@@ -118,7 +121,7 @@ namespace PelroLor.Views {
                         temp = temp.Replace("1", "A").Replace("2", "B");
                     }
                     if (UpDown == "CD" || UpDown == "") {
-                        temp = temp.Replace("3", "C").Replace("4", "D");
+                        temp = temp.Replace("4", "C").Replace("3", "D");
                     }
                 }
                 if (FunctionHelp.ChkIsNumber(temp)) {
