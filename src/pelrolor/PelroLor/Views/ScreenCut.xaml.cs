@@ -111,6 +111,7 @@ namespace PelroLor.Views
         }
         private void OnExit(object sender, CancelEventArgs e)
         {
+            screenCaputre.closeRect();
             MyWin.SetClip();
         }
     }
