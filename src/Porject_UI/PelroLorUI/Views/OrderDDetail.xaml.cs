@@ -120,6 +120,7 @@ namespace PelroLor.Views
             this.myvm.myPageW = this.MainWin;
             this.myvm.myPage = this;
             this.DataContext = this.myvm;
+            this.myBorder.DataContext = this.myvm;
 
             this.myvm.Loading = 0;
             this.RecoverSet();
@@ -178,6 +179,7 @@ namespace PelroLor.Views
             this.drawJt("0", "CD");
             this.drawJt("1", "AB");
             this.drawJt("1", "CD");
+            this.ListBind();
 
             if (myvm.MyUserInfo != null)
             {
