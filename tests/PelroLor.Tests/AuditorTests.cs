@@ -12,12 +12,6 @@ namespace PelroLor.Tests
     /// </summary>
     public class AuditorTests
     {
-        private static void PointConfigAt(string address)
-        {
-            new Config { PostUri = address, UploadUri = address, ServerD = address }
-                .SaveConfig(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AutoUpdater.config"));
-        }
-
         private static MainViewModel NewMain(string userId)
         {
             // not "9" and not on duty: the constructor then asks nothing of the server
@@ -29,7 +23,7 @@ namespace PelroLor.Tests
         public void OrdersByStatusAskTheAuditListForTheMenuStatusAndPage()
         {
             using var server = new LoopbackServer(200, "{\"code\":1,\"data\":{\"total\":25,\"data\":[{\"id\":\"7\",\"status\":\"9\"}]}}");
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
             LoginInfo.CurrentUser = new LoginInfo { post_token = "tk" };
             var vm = new OrderCxViewModel("9-1") { KeyWord = "li", StartTime = "2024-01-01", EndTime = "2024-01-31" };
 
@@ -43,7 +37,7 @@ namespace PelroLor.Tests
         public void DesignerListSendsNameTryoutAndPage()
         {
             using var server = new LoopbackServer(200, "{\"code\":1,\"data\":{\"total\":11,\"data\":[{\"id\":\"3\",\"nick_name\":\"w\"}]}}");
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
             LoginInfo.CurrentUser = new LoginInfo { post_token = "tk" };
             var vm = new DesignViewModel { Keywords = "wang", IsTryout = 1 };
 
@@ -58,7 +52,7 @@ namespace PelroLor.Tests
         {
             var vm = NewMain("5");
             using var server = new LoopbackServer(200, "{\"code\":1,\"data\":{\"id\":\"5\",\"name\":\"Li\"}}");
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
 
             vm.GetDuty().Wait();
 
@@ -71,7 +65,7 @@ namespace PelroLor.Tests
         {
             var vm = NewMain("5");
             using var server = new LoopbackServer(200, "{\"code\":1,\"data\":{\"take_num\":0},\"time\":\"1700000000\"}");
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
 
             vm.GetAlertOrder().Wait();
 

@@ -9,21 +9,13 @@ namespace PelroLor.Tests
     /// <summary>
     /// HttpValid against a loopback peer named by AutoUpdater.config beside the test assembly.
     /// </summary>
-    [Collection("AutoUpdater.config")]
     public class HttpValidTests
     {
-        private static void PointConfigAt(string postUri, string uploadUri = null)
-        {
-            new Config { PostUri = postUri, UploadUri = uploadUri ?? postUri }
-                .SaveConfig(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AutoUpdater.config"));
-            HttpValid.Init();
-        }
-
         [Fact]
         public void PostSendsBodyAndTokenToTheConfiguredServerAndReadsTheResult()
         {
             using var server = new LoopbackServer(200, "{\"code\":1,\"msg\":\"ok\",\"data\":{\"token\":\"t1\"},\"time\":\"1700000000\"}");
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
 
             Result res = HttpValid.HttpPost("/pc/user/login", "tk", "{\"username\":\"a\"}", 5);
 
@@ -41,7 +33,7 @@ namespace PelroLor.Tests
         public void GetKeepsTheQueryAndAServerRefusalComesBackAsCodeZero()
         {
             using var server = new LoopbackServer(200, "{\"code\":0,\"msg\":\"no right\"}");
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
 
             Result res = HttpValid.HttpGet("/api/doctor/list?keyword=&size=10&page=2", "tk", 5);
 
@@ -55,7 +47,7 @@ namespace PelroLor.Tests
         public void AnHttpErrorStatusIsAnErrorResult()
         {
             using var server = new LoopbackServer(500, "boom");
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
 
             Result res = HttpValid.HttpPost("/pc/order/getList", "tk", "{}", 5);
 
@@ -66,7 +58,7 @@ namespace PelroLor.Tests
         [Fact]
         public void ARefusedConnectionIsAnErrorResult()
         {
-            PointConfigAt("http://127.0.0.1:" + LoopbackServer.FreePort());
+            LoopbackServer.PointConfigAt("http://127.0.0.1:" + LoopbackServer.FreePort());
 
             Result res = HttpValid.HttpPost("/pc/user/login", "", "{}", 5);
 
@@ -78,7 +70,7 @@ namespace PelroLor.Tests
         public void UploadPostsTheFileToTheUploadServerAndReturnsTheRawReply()
         {
             using var server = new LoopbackServer(200, "{\"code\":1,\"data\":{\"filepath\":\"http://f/a.png\"}}");
-            PointConfigAt("http://127.0.0.1:1", server.Address);
+            LoopbackServer.PointConfigAt("http://127.0.0.1:1", server.Address);
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "scan-bytes");
 

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using PelroLor.Utils;
 using Xunit;
 
 // The tests share AutoUpdater.config beside the assembly and LoginInfo.CurrentUser, so they run one at a time.
@@ -12,7 +14,8 @@ using Xunit;
 namespace PelroLor.Tests
 {
     /// <summary>
-    /// A one-request HTTP peer on 127.0.0.1 that records what it was sent and replies as told.
+    /// An HTTP peer on 127.0.0.1 that answers a number of requests as told and records what it was sent
+    /// (the properties hold the last request, Bodies every body).
     /// </summary>
     public sealed class LoopbackServer : IDisposable
     {
@@ -24,28 +27,48 @@ namespace PelroLor.Tests
         public string Token { get; private set; }
         public string ContentType { get; private set; }
         public string Body { get; private set; }
+        public List<string> Bodies { get; } = new List<string>();
 
-        public LoopbackServer(int status, string reply)
+        public LoopbackServer(int status, string reply, int requests = 1)
         {
             Address = "http://127.0.0.1:" + FreePort();
             listener.Prefixes.Add(Address + "/");
             listener.Start();
             Task.Run(() =>
             {
-                var context = listener.GetContext();
-                Method = context.Request.HttpMethod;
-                PathAndQuery = context.Request.Url.PathAndQuery;
-                Token = context.Request.Headers["token"];
-                ContentType = context.Request.ContentType;
-                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                for (int i = 0; i < requests; i++)
                 {
-                    Body = reader.ReadToEnd();
+                    Serve(status, reply);
                 }
-                byte[] bytes = Encoding.UTF8.GetBytes(reply);
-                context.Response.StatusCode = status;
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
             });
+        }
+
+        /// <summary>
+        /// Points AutoUpdater.config beside the tests (which HttpValid and the view models read) at this machine.
+        /// </summary>
+        public static void PointConfigAt(string address, string uploadAddress = null)
+        {
+            new Config { PostUri = address, UploadUri = uploadAddress ?? address, ServerD = address }
+                .SaveConfig(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AutoUpdater.config"));
+            HttpValid.Init();
+        }
+
+        private void Serve(int status, string reply)
+        {
+            var context = listener.GetContext();
+            Method = context.Request.HttpMethod;
+            PathAndQuery = context.Request.Url.PathAndQuery;
+            Token = context.Request.Headers["token"];
+            ContentType = context.Request.ContentType;
+            using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+            {
+                Body = reader.ReadToEnd();
+            }
+            Bodies.Add(Body);
+            byte[] bytes = Encoding.UTF8.GetBytes(reply);
+            context.Response.StatusCode = status;
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
         }
 
         public static int FreePort()

@@ -13,17 +13,9 @@ namespace PelroLor.Tests
     /// Messaging: the chat cache, and the requests of common phrases (ChatComm) and internal messages (MsgM). The replies
     /// are not checked: the view models read them through FunctionHelp.CheckOnLine, which names WPF types and cannot run here.
     /// </summary>
-    [Collection("AutoUpdater.config")]
     public class MessagingTests
     {
         private const string Page = "{\"code\":1,\"data\":{\"total\":1,\"data\":[]}}";
-
-        private static void PointConfigAt(string postUri)
-        {
-            new Config { PostUri = postUri, UploadUri = postUri }
-                .SaveConfig(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AutoUpdater.config"));
-            HttpValid.Init();
-        }
 
         private static void LogIn()
         {
@@ -71,7 +63,7 @@ namespace PelroLor.Tests
             ChatCommViewModel vm;
             using (var server = new LoopbackServer(200, Page))
             {
-                PointConfigAt(server.Address);
+                LoopbackServer.PointConfigAt(server.Address);
                 vm = new ChatCommViewModel();
 
                 Assert.Equal("GET", server.Method);
@@ -80,7 +72,7 @@ namespace PelroLor.Tests
             }
             using (var server = new LoopbackServer(200, Page))
             {
-                PointConfigAt(server.Address);
+                LoopbackServer.PointConfigAt(server.Address);
                 vm.GetComm(3);
 
                 Assert.Equal("/admin/chat/getCommonList?size=8&page=3", server.PathAndQuery);
@@ -96,7 +88,7 @@ namespace PelroLor.Tests
             vm.CurPageR = 2;
             vm.startRecent = "";
             using var server = new LoopbackServer(200, Page);
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
 
             vm.GetRecent().Wait();
 
@@ -115,7 +107,7 @@ namespace PelroLor.Tests
             vm.startTime = "2024-05-01 10:00:00";
             vm.MsgMType = "1";
             using var server = new LoopbackServer(200, "{\"code\":1,\"data\":{\"time\":\"2024-05-01 10:00:05\",\"msgList\":[]}}");
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
 
             vm.GetMessage().Wait();
 

@@ -17,19 +17,8 @@ namespace PelroLor.Tests
     /// What a view model does with the reply cannot run here: FunctionHelp.CheckOnLine names a DispatcherTimer,
     /// so only the request that goes out is checked.
     /// </summary>
-    [CollectionDefinition("OrderCreate", DisableParallelization = true)]
-    public class OrderCreateCollection { }
-
-    [Collection("OrderCreate")]
     public class OrderCreateTests
     {
-        private static void PointConfigAt(string postUri)
-        {
-            new Config { PostUri = postUri, UploadUri = postUri }
-                .SaveConfig(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AutoUpdater.config"));
-            HttpValid.Init();
-        }
-
         private static void LogIn(string userType)
         {
             LoginInfo.CurrentUser = new LoginInfo { id = "5", puid = "4", UserType = userType, post_token = "tk" };
@@ -92,7 +81,7 @@ namespace PelroLor.Tests
         {
             LogIn(userType);
             using var server = new LoopbackServer(200, "{\"code\":1,\"data\":[]}");
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
             var vm = Bare<OrderAddViewModel>();
             vm.Wt = wt;
             vm.OrderSave = new OrderSubmit { clinic_id = clinicId };
@@ -108,7 +97,7 @@ namespace PelroLor.Tests
         {
             LogIn("9");
             using var server = new LoopbackServer(200, "{\"code\":1,\"data\":[]}");
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
             var vm = Bare<OrderAddViewModel>();
             vm.OrderSave = new OrderSubmit { clinic_id = "12" };
 
@@ -125,7 +114,7 @@ namespace PelroLor.Tests
         {
             LogIn("9");
             using var server = new LoopbackServer(200, "{\"code\":1}");
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
             var vm = Bare<OrderReturnViewModel>();
             vm.UserType = "9";
             vm.OId = "7";
@@ -163,14 +152,14 @@ namespace PelroLor.Tests
             vm.OId = "7";
             using (var server = new LoopbackServer(200, "{\"code\":1,\"data\":{\"id\":\"88\"}}"))
             {
-                PointConfigAt(server.Address);
+                LoopbackServer.PointConfigAt(server.Address);
                 vm.setProject("0", "0", "12", "3", "A3-A5", "2", "", "");
                 Assert.Equal("/pc/order/editProject", server.PathAndQuery);
                 Assert.Equal("{\"id\":\"0\",\"oid\":\"7\",\"pid\":\"12\",\"num\":\"3\",\"tooth\":\"A3-A5\",\"chi_type\":\"2\",\"system_zz\":\"\",\"system_xh\":\"\"}", server.Body);
             }
             using (var server = new LoopbackServer(200, "{\"code\":1}"))
             {
-                PointConfigAt(server.Address);
+                LoopbackServer.PointConfigAt(server.Address);
                 Assert.Equal("0", vm.setProject("0", "88", "12", "0", " ", "2", "", ""));
                 Assert.Equal("/api/order/deleteProject", server.PathAndQuery);
                 Assert.Equal("{\"id\":\"88\"}", server.Body);
@@ -182,7 +171,7 @@ namespace PelroLor.Tests
         {
             LogIn("0");
             using var server = new LoopbackServer(200, "{\"code\":1}");
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
             var vm = Bare<SelDocColViewModel>();
             vm.clinic_id = "12";
 
@@ -197,7 +186,7 @@ namespace PelroLor.Tests
         {
             LogIn("0");
             using var server = new LoopbackServer(200, "{\"code\":1,\"data\":{\"total\":0,\"data\":[]}}");
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
             var vm = Bare<FetchDataViewModel>();
             vm.PageSize = 4;
             vm.FType = "1,2,3,4";
@@ -218,7 +207,7 @@ namespace PelroLor.Tests
         {
             LogIn("0");
             using var server = new LoopbackServer(200, "{\"code\":1,\"data\":[]}");
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
             var vm = Bare<FetchDataBakViewModel>();
             vm.TabIndex = tab;
             vm.PageSize = 8;

@@ -10,7 +10,6 @@ namespace PelroLor.Tests
     /// UserVersionViewModel.SetVersion reach FunctionHelp, whose type does not load here, so only the version
     /// numbering that UserVersion offers is covered.
     /// </summary>
-    [Collection("AutoUpdater.config")]
     public class StartTests
     {
         [Theory]

@@ -13,17 +13,9 @@ namespace PelroLor.Tests
     /// checked: every view model reads them through FunctionHelp.CheckOnLine, which names WPF types and so cannot run
     /// here (the view model catches that and returns 0).
     /// </summary>
-    [Collection("AutoUpdater.config")]
     public class WorkspaceTests
     {
         private const string Page = "{\"code\":1,\"data\":{\"total\":1,\"data\":[]}}";
-
-        private static void PointConfigAt(string postUri)
-        {
-            new Config { PostUri = postUri, UploadUri = postUri }
-                .SaveConfig(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AutoUpdater.config"));
-            HttpValid.Init();
-        }
 
         private static void LogIn(string userType)
         {
@@ -41,7 +33,7 @@ namespace PelroLor.Tests
         {
             LogIn(userType);
             using var server = new LoopbackServer(200, Page);
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
             var vm = new PatientSViewModel("0") { keywords = "wang" };
             vm.Ref("3,4,5,6,7,9");
 
@@ -59,7 +51,7 @@ namespace PelroLor.Tests
         {
             LogIn(userType);
             using var server = new LoopbackServer(200, Page);
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
 
             new SelPatientViewModel { keywords = "k" }.GetOrder(2);
 
@@ -71,7 +63,7 @@ namespace PelroLor.Tests
         {
             LogIn("0");
             using var server = new LoopbackServer(200, Page);
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
 
             new DoctorLViewModel { keywords = "li" }.GetDoctor(2);
 
@@ -86,7 +78,7 @@ namespace PelroLor.Tests
         {
             LogIn(userType);
             using var server = new LoopbackServer(200, Page);
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
 
             new UserLViewModel { keywords = "k" }.GetUser(1);
 
@@ -98,11 +90,11 @@ namespace PelroLor.Tests
         public void MainGListsTheOperatorsOfTheSelectedType()
         {
             LogIn("4");
-            PointConfigAt("http://127.0.0.1:" + LoopbackServer.FreePort());
+            LoopbackServer.PointConfigAt("http://127.0.0.1:" + LoopbackServer.FreePort());
             var vm = new MainGViewModel();
             Thread.Sleep(500); // the constructor's own requests fail against the closed port first
             using var server = new LoopbackServer(200, Page);
-            PointConfigAt(server.Address);
+            LoopbackServer.PointConfigAt(server.Address);
             vm.OperatorType = "2";
             vm.CurPage = 3;
 
@@ -115,7 +107,7 @@ namespace PelroLor.Tests
         public void DepartLNamesTheParentsOfAnEditedDepartmentUpToTheRoot()
         {
             LogIn("4");
-            PointConfigAt("http://127.0.0.1:" + LoopbackServer.FreePort());
+            LoopbackServer.PointConfigAt("http://127.0.0.1:" + LoopbackServer.FreePort());
             var vm = new DepartLViewModel();
             vm.DeptS = new[]
             {
