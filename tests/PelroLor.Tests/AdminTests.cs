@@ -1,7 +1,6 @@
-using System.Collections;
-using System.Data;
 using System.IO;
 using OfficeOpenXml;
+using PelroLor.Models;
 using PelroLor.Utils;
 using Xunit;
 
@@ -13,29 +12,29 @@ namespace PelroLor.Tests
     public class AdminTests
     {
         /// <summary>
-        /// BillR's export (FunctionHelp.Export → ExcelHelper.Export): the titles in row 1, one row per record with the
-        /// nested "singleProject.*" values, column 7 (数量) written as a number; a second export to the same file replaces it.
+        /// BillR's export (FunctionHelp.Export → JsonToTable → ExcelHelper.Export): the titles in row 1, one row per
+        /// record with the nested "singleProject.*" values, column 7 (数量) written as a number, an empty one as text;
+        /// a second export to the same file replaces it.
         /// </summary>
         [Fact]
         public void ReturnBillExportWritesTitlesRowsAndTheQuantityAsANumber()
         {
             string title = "订单号,患者姓名,医生,门诊名称,产品,牙位,数量,订单类型,创建时间";
             string cols = "order,patient_name,doctor_name,company,singleProject.title,singleProject.tooth,singleProject.num,type,create_time";
-            var dt = new DataTable();
-            foreach (string c in cols.Split(','))
+            var bills = new[]
             {
-                dt.Columns.Add(c, typeof(string));
-            }
-            dt.Rows.Add("R001", "张三", "李医生", "A诊所", "全瓷冠", "11,12", "2", "全流程", "2024-05-01 10:00");
-            dt.Rows.Add("R002", "王五", "赵医生", "B诊所", "贴面", "21", "", "仅设计", "2024-05-02 11:00");
+                new OrderInfo { order = "R001", patient_name = "张三", doctor_name = "李医生", company = "A诊所", type = "全流程", create_time = "2024-05-01 10:00",
+                                singleProject = new Project { title = "全瓷冠", tooth = "11,12", num = "2" } },
+                new OrderInfo { order = "R002", patient_name = "王五", doctor_name = "赵医生", company = "B诊所", type = "仅设计", create_time = "2024-05-02 11:00",
+                                singleProject = new Project { title = "贴面", tooth = "21", num = "" } }
+            };
             string file = Path.Combine(Path.GetTempPath(), "bill-" + Path.GetRandomFileName() + ".xlsx");
-            ExcelHelper.Export(file, new ArrayList(title.Split(',')), new ArrayList(cols.Split(',')), dt, "", "", "1,2,3");
+            FunctionHelp.Export(bills, file, title, cols, "1,2,3");
 
-            Assert.True(ExcelHelper.Export(file, new ArrayList(title.Split(',')), new ArrayList(cols.Split(',')), dt, "", "", "7"));
+            Assert.True(FunctionHelp.Export(bills, file, title, cols, "7"));
 
             using var package = new ExcelPackage(new FileInfo(file));
-            Assert.Single(package.Workbook.Worksheets);
-            ExcelWorksheet sheet = package.Workbook.Worksheets["Sheet1"];
+            ExcelWorksheet sheet = Assert.Single(package.Workbook.Worksheets);
             Assert.Equal("订单号", sheet.Cells[1, 1].Value);
             Assert.Equal("创建时间", sheet.Cells[1, 9].Value);
             Assert.Equal("R001", sheet.Cells[2, 1].Value);
