@@ -817,6 +817,7 @@ namespace PelroLor.Views
         private async void GoConfirm(object sender, RoutedEventArgs e)
         {
             string needDispachId = myvm.SaveOrder(txtAuditMsg.Text);
+            if (needDispachId == "") return;
             if (needDispachId!="" && myvm.UserType == "9")
             {
                 FunctionHelp.showInfo2(new OrderRDetail(needDispachId, "1", "0",this.myPageW), this.myPageW);
