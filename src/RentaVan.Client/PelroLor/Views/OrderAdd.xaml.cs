@@ -254,9 +254,14 @@ namespace PelroLor.Views
                 }
                 foreach (PosBtn MyButtonItem in ControlsSearchHelper.GetChildObjects<PosBtn>(this, ""))
                 {
+                    MyButtonItem.ReadData -= new PosBtn.DgRefDelegate(RefBtnEvent);
                     MyButtonItem.ReadData += new PosBtn.DgRefDelegate(RefBtnEvent);
                 }
             }));
+        }
+        private void PosLoaded(object sender, RoutedEventArgs e)
+        {
+            RefBtn();
         }
         public void SaveDataEvent(Material[] jt0Mate, Material[] jt1Mate, string cateName, int step)
         {
