@@ -1,4 +1,5 @@
 using PelroLor.Models;
+using PelroLor.Utils;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -25,8 +26,15 @@ namespace PelroLor.UserCtrl
             {
                 return;
             }
-            ReadData(this.Content == null ? mat.Pos : this.Content.ToString(), this.Tag == null ? "0" : this.Tag.ToString(),
-                mat.GoodsName, mat.Pos, mat.chi_type, mat.proid, int.Parse(((MenuItem)sender).Tag.ToString()));
+            string myName = this.Content == null ? mat.Pos : this.Content.ToString();
+            int isNew = int.Parse(((MenuItem)sender).Tag.ToString());
+            if (isNew == 8)
+            {//牙位/除：RefBtnEvent 从“/”后取需排除的牙位
+                string exclude = FunctionHelp.ShowPrompt("请输入需排除的牙位", myName.Substring(0, 1), this).data as string;
+                if (string.IsNullOrEmpty(exclude)) return;
+                myName += "/" + exclude;
+            }
+            ReadData(myName, this.Tag == null ? "0" : this.Tag.ToString(), mat.GoodsName, mat.Pos, mat.chi_type, mat.proid, isNew);
         }
     }
 }
