@@ -259,7 +259,7 @@ namespace PelroLor.Views
                 }
             }));
         }
-        private void PosLoaded(object sender, RoutedEventArgs e)
+        private void RowLoaded(object sender, RoutedEventArgs e)
         {
             RefBtn();
         }
