@@ -34,7 +34,8 @@ namespace PelroLor.Views
             this.Dispatcher.BeginInvoke((Action)(() =>
             {
                 var lb = ControlsSearchHelper.GetChildObject<Expander>(this.PopList, "PopExp");
-                lb.IsExpanded = true;
+                if (lb != null)
+                    lb.IsExpanded = true;
             }), DispatcherPriority.Normal);
         }
     }
