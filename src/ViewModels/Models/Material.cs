@@ -20,6 +20,7 @@ namespace PelroLor.Models
         public int GoodsNum { get; set; }
         public string? uniid { get; set; }
         public string? bat { get; set; }
+        public string? rep_id { get; set; } = "0";
 
     }
 }
