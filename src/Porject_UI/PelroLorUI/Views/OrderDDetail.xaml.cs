@@ -229,6 +229,10 @@ namespace PelroLor.Views
                     {
                         (this.MainWin as OrderTDetailC).closeRepeat();
                     }
+                    if (this.MainWin is OrderBack)
+                    {
+                        (this.MainWin as OrderBack).closeRepeat();
+                    }
                 }
                 catch { }
             }
