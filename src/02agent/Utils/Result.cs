@@ -17,7 +17,7 @@ namespace PelroLor.Utils
 
         public static Result Success(object data)
         {
-            return new Result { code = 1, msg = "", data = data };
+            return new Result { code = 1, msg = data as string, data = data };
         }
     }
 
