@@ -703,7 +703,7 @@ namespace PelroLor.Views
                 }
                 else
                 {
-                    FunctionHelp.showInfo2(new MsgM(toUserId, (sender as System.Windows.Controls.Button).ToolTip.ToString(), this), this);
+                    FunctionHelp.showInfo2(new MsgM(FunctionHelp.GetOId(int.Parse(toUserId), int.Parse(LoginInfo.CurrentUser.id)), (sender as System.Windows.Controls.Button).ToolTip.ToString(), this), this);
                 }
             }));
         }

@@ -661,7 +661,7 @@ namespace PelroLor.Views
                 }
                 else
                 {
-                    FunctionHelp.showInfo2(new MsgM(toUserId, (sender as Button).ToolTip.ToString(),this), this);
+                    FunctionHelp.showInfo2(new MsgM(FunctionHelp.GetOId(int.Parse(toUserId), int.Parse(LoginInfo.CurrentUser.id)), (sender as Button).ToolTip.ToString(),this), this);
                 }
             }));
         }
