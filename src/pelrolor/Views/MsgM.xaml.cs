@@ -51,6 +51,19 @@ public partial class MsgM
         myvm = new MsgMViewModel(_MId, _FullName);
         myvm.mywin = this;
         DataContext = myvm;
+        //最近联系人每次刷新后重新绑定点击
+        myvm.PropertyChanged += (s, e) =>
+        {
+            if (e.PropertyName != nameof(myvm.RecentMsgM)) return;
+            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new ThreadStart(() =>
+            {
+                foreach (UserIMsg myitem in ControlsSearchHelper.GetChildObjects<UserIMsg>(this, ""))
+                {
+                    myitem.InitMsg -= InitMsgM;
+                    myitem.InitMsg += InitMsgM;
+                }
+            }));
+        };
 
         InitializeComponent();
 
@@ -151,6 +164,7 @@ public partial class MsgM
 
                 foreach (UserIMsg myitem in my)
                 {
+                    myitem.InitMsg -= mybind;
                     myitem.InitMsg += mybind;
                 }
             }
