@@ -40,6 +40,19 @@ public partial class MsgOne : Window
         myvm = new MsgOneViewModel(_mId, _FullName);
         myvm.mywin = this;
         this.DataContext = myvm;
+        //最近联系人、搜索结果刷新或换标签后绑定点击
+        myvm.PropertyChanged += (s, e) =>
+        {
+            if (e.PropertyName != nameof(myvm.RecentMsgOne) && e.PropertyName != nameof(myvm.Others) && e.PropertyName != nameof(myvm.TabIndex)) return;
+            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new System.Threading.ThreadStart(() =>
+            {
+                foreach (UserCtrl.UserIMsg obj in ControlsSearchHelper.GetChildObjects<UserCtrl.UserIMsg>(this, ""))
+                {
+                    obj.InitMsg -= InitMsg;
+                    obj.InitMsg += InitMsg;
+                }
+            }));
+        };
 
         this.InitializeComponent();
         DataObject.AddPastingHandler(this.txtVal, PastingEvent);
@@ -109,6 +122,7 @@ public partial class MsgOne : Window
                 }
                 foreach (UserCtrl.UserIMsg obj in objs)
                 {
+                    obj.InitMsg -= mybind;
                     obj.InitMsg += mybind;
                 }
             }
@@ -345,6 +359,9 @@ public partial class MsgOne : Window
     {
         //初始化窗口位置
         FunctionHelp.SetCenter(this);
+        //最近联系人，同 MsgM 从第一页取
+        myvm.CurPageR = 1;
+        FunctionHelp.InvokeAsyncMethod(myvm.GetRecent);
     }
 
     public double offset = 0;
