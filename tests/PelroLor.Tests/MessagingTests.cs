@@ -67,7 +67,7 @@ namespace PelroLor.Tests
                 vm = new ChatCommViewModel();
 
                 Assert.Equal("GET", server.Method);
-                Assert.Equal("/admin/chat/getCommonList?size=8&page=1", server.PathAndQuery);
+                Assert.Equal("/admin/chat/getCommonList?size=8&page=1&keywords=", server.PathAndQuery);
                 Assert.Equal("tk", server.Token);
             }
             using (var server = new LoopbackServer(200, Page))
@@ -75,9 +75,24 @@ namespace PelroLor.Tests
                 LoopbackServer.PointConfigAt(server.Address);
                 vm.GetComm(3);
 
-                Assert.Equal("/admin/chat/getCommonList?size=8&page=3", server.PathAndQuery);
+                Assert.Equal("/admin/chat/getCommonList?size=8&page=3&keywords=", server.PathAndQuery);
                 Assert.Equal(3, vm.PageCur);
             }
+        }
+
+        [Fact]
+        public void ChatCommSearchSendsTheKeywords()
+        {
+            LogIn();
+            using var server = new LoopbackServer(200, Page, 2);
+            LoopbackServer.PointConfigAt(server.Address);
+            var vm = new ChatCommViewModel();
+
+            // btnSearch: keywords from the search box, then ChatComm.DgRefresh(1)
+            vm.keywords = "种植";
+            vm.GetComm(1);
+
+            Assert.Equal("/admin/chat/getCommonList?size=8&page=1&keywords=种植", Uri.UnescapeDataString(server.PathAndQuery));
         }
 
         [Fact]

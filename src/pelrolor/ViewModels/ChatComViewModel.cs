@@ -215,7 +215,7 @@ namespace PelroLor.ViewModels
             }
             ErrMsg = "";
             HttpValid.Init();
-            string url = "/admin/chat/getCommonList?size=" + PageSize.ToString() + "&page=" + PageCur.ToString();
+            string url = "/admin/chat/getCommonList?size=" + PageSize.ToString() + "&page=" + PageCur.ToString() + "&keywords=" + keywords;
             int timeout = 30;
             int total = 0;
             Result res = null;
