@@ -72,6 +72,7 @@ namespace PelroLor.Views
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
             myvm.IsEdit = "0";
+            DgRefresh(0);//表单改的是行本身，重取设置以丢弃未保存的修改
         }
         private void OnAdd(object sender, System.Windows.RoutedEventArgs e)
         {
