@@ -2,6 +2,7 @@ using System.IO;
 using OfficeOpenXml;
 using PelroLor.Models;
 using PelroLor.Utils;
+using PelroLor.ViewModels;
 using Xunit;
 
 namespace PelroLor.Tests
@@ -44,6 +45,23 @@ namespace PelroLor.Tests
             Assert.Equal("", sheet.Cells[3, 7].Value);
             Assert.Equal("贴面", sheet.Cells[3, 5].Value);
             Assert.Null(sheet.Cells[4, 1].Value);
+        }
+
+        /// <summary>
+        /// PunishS loads with DgRefresh(0), which asks for the page the view model holds: the first one.
+        /// (BillP does the same, but its constructor sets a field typed Window and cannot run here.)
+        /// </summary>
+        [Fact]
+        public void PenaltyListAsksForTheFirstPageOnOpening()
+        {
+            LoginInfo.CurrentUser = new LoginInfo { id = "5", UserType = "2", post_token = "tk" };
+            using var server = new LoopbackServer(200, "{\"code\":1,\"data\":{\"total\":0,\"data\":[]}}");
+            LoopbackServer.PointConfigAt(server.Address);
+
+            new PunishSViewModel().GetPunish(0, 0);
+
+            Assert.Equal("/api/designer/getPunishLsit", server.PathAndQuery);
+            Assert.Equal("{\"page\":\"1\",\"size\":\"10\",\"sid\":\"5\",\"start_time\":\"\",\"end_time\":\"\",\"type\":\"0\"}", server.Body);
         }
     }
 }

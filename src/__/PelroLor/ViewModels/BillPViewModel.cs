@@ -255,6 +255,7 @@ namespace PelroLor.ViewModels
         public BillPViewModel()
         {
             PageSize = 10;
+            PageCur = 1;
             DesId = "0";
             StartTime = "";
             EndTime = "";

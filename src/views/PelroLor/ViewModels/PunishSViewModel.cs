@@ -89,6 +89,7 @@ namespace PelroLor.ViewModels
         public PunishSViewModel()
         {
             PageSize = 10;
+            PageCur = 1;
             DesId = "0";
             StartTime = "";
             EndTime = "";
