@@ -121,6 +121,15 @@ namespace PelroLor.Views
         }
 
         /// <summary>
+        /// 运营人员检索
+        /// </summary>
+        private void YyKeyUp(object sender, KeyEventArgs e)
+        {
+            (sender as ComboBox).IsDropDownOpen = true;
+            myvm.GetYyRy((sender as ComboBox).Text.Trim());
+        }
+
+        /// <summary>
         /// 设计师检索
         /// </summary>
         private void DesKeyUp(object sender, KeyEventArgs e)
