@@ -242,6 +242,10 @@ namespace PelroLor.ViewModels
 
         public String MyName { get; set; }
 
+        public string[] GoNames { get; set; } // GoUrl 按钮/标签名称，按 Tag
+
+        public string[] ReadNames { get; set; } // ReadInfo 按钮名称，按 Tag
+
         public Window mywin;
 
         public MainMViewModel()
@@ -259,6 +263,14 @@ namespace PelroLor.ViewModels
             this.InDependent = LoginInfo.CurrentUser.is_independent; // 独立开单会诊中心
             this.UserId = LoginInfo.CurrentUser.id;
             this.UserType = LoginInfo.CurrentUser.UserType;
+            // 入口名称随帐号类型，同 MainM.GoUrlD / ReadInfo 的分支
+            this.GoNames = UserType == "1" ? new[] { "设计待接单", "设计中", "待问", "加工登记中", "处罚", "抢单" }
+                : UserType == "2" ? new[] { "工厂待接单", "加工登记中", "待问", "制作中", "其他(21)", "" }
+                : new[] { "新增订单", "新增返工单", "待问", "待审核", "制作进度", "" };
+            this.ReadNames = UserType == "1" ? new[] { "接单规则", "处罚标准", "", "", "" }
+                : UserType == "2" ? new[] { "新增订单", "产品价格", "", "操作员", "" }
+                : UserType == "4" ? new[] { "部门", "操作员", "", "", "" }
+                : new[] { "下单规则", "医生管理", "", "", "" };
             this.UserName = LoginInfo.CurrentUser.nick_name;
 
             this.Audio = LoginInfo.CurrentUser.audio;
