@@ -150,6 +150,7 @@ public partial class Main : Window
         {
             if (closing == 0)
             {
+                BindId = ""; // 新连接重新绑定
                 ConnectWebSocket();
             }
         }

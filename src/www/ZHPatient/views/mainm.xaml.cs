@@ -132,6 +132,7 @@ namespace PelroLor.Views
         {
             if (closeing == 0)
             {
+                BindId = ""; // 新连接重新绑定
                 ConnectWebSocket();
             }
 
