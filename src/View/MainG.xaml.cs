@@ -314,6 +314,7 @@ namespace PelroLor.Views
         /// <param name="e"></param>
         private void OnSel(object sender, SelectionChangedEventArgs e)
         {
+            if (e.OriginalSource != sender) return; // 列表内的选择不重新加载
             TabControl tbc = sender as TabControl;
             int cIdx = 0;
 

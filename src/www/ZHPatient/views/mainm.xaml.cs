@@ -955,6 +955,7 @@ namespace PelroLor.Views
 
         private void OnSel(object sender, SelectionChangedEventArgs e)
         {
+            if (e.OriginalSource != sender) return; // 列表内的选择不换页
             TabControl tc = sender as TabControl;
             int isLoaded = 0;
             if (myvm.TabIndex != tc.SelectedIndex + 1)
