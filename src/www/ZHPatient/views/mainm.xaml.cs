@@ -966,7 +966,7 @@ namespace PelroLor.Views
             myvm.SelChange(tc.SelectedIndex);
             if (isLoaded == 1)
             {
-                this.Dispatcher.BeginInvoke(new Action(() =>
+                this.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() =>
                 {
                     myvm.CheckLoaded();
                 }));
@@ -1040,6 +1040,7 @@ namespace PelroLor.Views
                     timerM.Enabled = true;
                 }
             }
+            myvm.CheckLoaded(); // 首个标签的列表
         }
 
         public void theout(object source, System.Timers.ElapsedEventArgs e)
