@@ -239,9 +239,9 @@ namespace PelroLor.ViewModels
         #region 导出excel
         private void dealdown(string fName)
         {
-            string name = "订单号,患者姓名,医生,门诊名称,产品,牙位,数量,订单类型,设计费,设计师,加工厂,创建时间";
-            string value = "order,patient_name,doctor_name,company,singleProject.title,singleProject.tooth,singleProject.num,type,singleProject.design_price,design.name,factory.name,create_time";
-            string rows = "7,9";
+            string name = "id,HName,DName,PName,InputDate,AcceptDate,FactureNo"; // HengJ 的字段，同列表的列
+            string value = "id,HName,DName,PName,InputDate,AcceptDate,FactureNo";
+            string rows = "";
             if (Type == 1)
             {
                 name = "订单号,患者姓名,医生,产品,牙位,数量,订单类型,设计费,设计师,创建时间";
