@@ -649,7 +649,8 @@ namespace PelroLor.ViewModels
                 tmpChat = Messages2.FindFirst(item => item.oid == _oid);
                 if (tmpChat == null)
                 {
-                    if(_type=="1")
+                    tmpChat = Messages1?.FindFirst(item => item.oid == _oid); // 标记的会话取自最近消息
+                    if(_type=="1" && tmpChat != null)
                     {
                         Messages2 = Messages2.Append(tmpChat);
                     }
