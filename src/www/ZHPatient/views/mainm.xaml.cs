@@ -132,6 +132,7 @@ namespace PelroLor.Views
         {
             if (closeing == 0)
             {
+                BindId = ""; // 新连接重新绑定
                 ConnectWebSocket();
             }
 
@@ -954,6 +955,7 @@ namespace PelroLor.Views
 
         private void OnSel(object sender, SelectionChangedEventArgs e)
         {
+            if (e.OriginalSource != sender) return; // 列表内的选择不换页
             TabControl tc = sender as TabControl;
             int isLoaded = 0;
             if (myvm.TabIndex != tc.SelectedIndex + 1)
@@ -964,7 +966,7 @@ namespace PelroLor.Views
             myvm.SelChange(tc.SelectedIndex);
             if (isLoaded == 1)
             {
-                this.Dispatcher.BeginInvoke(new Action(() =>
+                this.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() =>
                 {
                     myvm.CheckLoaded();
                 }));
@@ -1038,6 +1040,7 @@ namespace PelroLor.Views
                     timerM.Enabled = true;
                 }
             }
+            myvm.CheckLoaded(); // 首个标签的列表
         }
 
         public void theout(object source, System.Timers.ElapsedEventArgs e)
