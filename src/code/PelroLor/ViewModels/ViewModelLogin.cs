@@ -958,6 +958,7 @@ namespace PelroLor.ViewModels
                 await Task.Delay(1000);
             }
             mywin.Close();
+            FunctionHelp.DefaultW = null;//登录窗已关，后续提示框重新取首个窗口
         }
 
         public Window mywin;
