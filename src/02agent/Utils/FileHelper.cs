@@ -13,10 +13,10 @@ namespace PelroLor.Utils
     /// </summary>
     public class FileHelper
     {
-        private static readonly string xpsPath = Path.Combine(Path.GetTempPath(), "PelroLorPrint.xps");
+        private static string xpsPath;
 
         /// <summary>
-        /// 把页面写入临时 XPS 文件
+        /// 把页面写入新的临时 XPS 文件（上次的仍由预览窗打开，不能覆盖）
         /// </summary>
         public static void SaveXPS(FixedPage page)
         {
@@ -24,10 +24,7 @@ namespace PelroLor.Utils
             var content = new PageContent();
             ((System.Windows.Markup.IAddChild)content).AddChild(page);
             document.Pages.Add(content);
-            if (File.Exists(xpsPath))
-            {
-                File.Delete(xpsPath);
-            }
+            xpsPath = Path.Combine(Path.GetTempPath(), "PelroLorPrint" + Guid.NewGuid().ToString("N") + ".xps");
             using (var xps = new XpsDocument(xpsPath, FileAccess.Write))
             {
                 XpsDocument.CreateXpsDocumentWriter(xps).Write(document);
