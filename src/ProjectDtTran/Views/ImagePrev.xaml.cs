@@ -87,7 +87,7 @@ namespace PelroLor.Views
         private void fix_download_Click(object sender, RoutedEventArgs e)
         {
             string fileName = FunctionHelp.DownGet(filename.Substring(filename.LastIndexOf("/") + 1));
-            if (fileName.IndexOf(".") < 0) fileName += ".png";
+            if (fileName != "" && fileName.IndexOf(".") < 0) fileName += ".png";
             if (fileName != "") FunctionHelp.DownFile(filename, fileName, sender,null);
             this.Close();
         }
