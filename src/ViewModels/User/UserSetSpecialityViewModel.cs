@@ -67,6 +67,7 @@ namespace PelroLor.ViewModels
         /// <returns></returns>
         private async Task<string> GetCate()
         {
+            await GetInfo();//先取已存的 ExcelIds，再标出已选分类
             ErrMsg = "";
             HttpValid.Init();
             string reqServiceUrl2 = "/pc/goodsCate/getTopList";
@@ -79,7 +80,9 @@ namespace PelroLor.ViewModels
                 if (result != null && FunctionHelp.CheckOnLine(result.code))
                 {
                     string getDataStr2 = JsonConvert.SerializeObject(result.data);
-                    MyCates = JsonConvert.DeserializeObject<CateGory[]>(getDataStr2);
+                    CateGory[] cates = JsonConvert.DeserializeObject<CateGory[]>(getDataStr2);
+                    Array.ForEach(cates, c => c.IsSelected = FunctionHelp.f_split(ExcelIds, ",").Contains(c.id));
+                    MyCates = cates;
                 }
             }
             catch (Exception ex)

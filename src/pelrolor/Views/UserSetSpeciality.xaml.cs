@@ -26,7 +26,7 @@ namespace PelroLor.Views
         }
         private void Rd_Click(object sender, RoutedEventArgs e)
         {
-            RadioButton rd = sender as RadioButton;
+            CheckBox rd = sender as CheckBox;
             if (myvm.ExcelIds == "")
             {
                 myvm.ExcelIds = rd.Tag.ToString();
