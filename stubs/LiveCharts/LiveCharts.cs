@@ -47,8 +47,6 @@ namespace LiveCharts.Defaults
     {
         private double value;
 
-        public ObservableValue() { }
-
         public ObservableValue(double value) { this.value = value; }
 
         public event PropertyChangedEventHandler PropertyChanged;

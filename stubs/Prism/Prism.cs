@@ -34,21 +34,17 @@ namespace Prism.Commands
     public class DelegateCommand<T> : ICommand
     {
         private readonly Action<T> executeMethod;
-        private readonly Func<T, bool> canExecuteMethod;
 
-        public DelegateCommand(Action<T> executeMethod) : this(executeMethod, _ => true) { }
-
-        public DelegateCommand(Action<T> executeMethod, Func<T, bool> canExecuteMethod)
+        public DelegateCommand(Action<T> executeMethod)
         {
             this.executeMethod = executeMethod ?? throw new ArgumentNullException(nameof(executeMethod));
-            this.canExecuteMethod = canExecuteMethod ?? throw new ArgumentNullException(nameof(canExecuteMethod));
         }
 
         public event EventHandler CanExecuteChanged;
 
         public void Execute(T parameter) => executeMethod(parameter);
 
-        public bool CanExecute(T parameter) => canExecuteMethod(parameter);
+        public bool CanExecute(T parameter) => true;
 
         void ICommand.Execute(object parameter) => Execute((T)parameter);
 

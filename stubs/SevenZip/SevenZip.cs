@@ -1,5 +1,5 @@
 // Stand-in for SevenZipSharp (not served here): SevenZipExtractor unpacks a .7z archive through
-// SharpCompress, which needs no native 7z.dll, so SetLibraryPath only keeps the path it is given.
+// SharpCompress, which needs no native 7z.dll, so SetLibraryPath ignores the path it is given.
 using SharpCompress.Archives;
 using SharpCompress.Archives.SevenZip;
 using SharpCompress.Common;
@@ -8,9 +8,7 @@ namespace SevenZip
 {
     public static class SevenZipCompressor
     {
-        public static string LibraryPath { get; private set; }
-
-        public static void SetLibraryPath(string libraryPath) => LibraryPath = libraryPath;
+        public static void SetLibraryPath(string libraryPath) { }
     }
 
     public class SevenZipExtractor

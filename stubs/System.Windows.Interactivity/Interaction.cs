@@ -1,9 +1,8 @@
-// Stand-in for System.Windows.Interactivity (Blend SDK, not served here): Interaction.Triggers and
-// Interaction.Behaviors, EventTrigger, TriggerAction<T>, InvokeCommandAction and Behavior<T>.
+// Stand-in for System.Windows.Interactivity (Blend SDK, not served here): Interaction.Triggers,
+// EventTrigger, TriggerAction<T> and Behavior<T>.
 // Triggers subscribe to the named event of the element they sit on and run their actions when it fires.
 using System.Collections.Specialized;
 using System.Reflection;
-using System.Windows.Input;
 using System.Windows.Markup;
 
 [assembly: XmlnsDefinition("http://schemas.microsoft.com/expression/2010/interactivity", "System.Windows.Interactivity")]
@@ -79,15 +78,10 @@ namespace System.Windows.Interactivity
 
     public class TriggerActionCollection : AttachableCollection<TriggerAction> { }
 
-    public class BehaviorCollection : AttachableCollection<Behavior> { }
-
     public static class Interaction
     {
         private static readonly DependencyProperty TriggersProperty = DependencyProperty.RegisterAttached(
             "ShadowTriggers", typeof(TriggerCollection), typeof(Interaction), new PropertyMetadata(null));
-
-        private static readonly DependencyProperty BehaviorsProperty = DependencyProperty.RegisterAttached(
-            "ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction), new PropertyMetadata(null));
 
         public static TriggerCollection GetTriggers(DependencyObject obj)
         {
@@ -99,18 +93,6 @@ namespace System.Windows.Interactivity
                 triggers.Attach(obj);
             }
             return triggers;
-        }
-
-        public static BehaviorCollection GetBehaviors(DependencyObject obj)
-        {
-            var behaviors = (BehaviorCollection)obj.GetValue(BehaviorsProperty);
-            if (behaviors == null)
-            {
-                behaviors = new BehaviorCollection();
-                obj.SetValue(BehaviorsProperty, behaviors);
-                behaviors.Attach(obj);
-            }
-            return behaviors;
         }
     }
 
@@ -147,10 +129,6 @@ namespace System.Windows.Interactivity
         private Delegate handler;
         private EventInfo eventInfo;
 
-        public EventTrigger() { }
-
-        public EventTrigger(string eventName) { EventName = eventName; }
-
         public string EventName { get; set; } = "Loaded";
 
         protected override void OnAttached()
@@ -184,34 +162,6 @@ namespace System.Windows.Interactivity
     public abstract class TriggerAction<T> : TriggerAction where T : DependencyObject
     {
         protected new T AssociatedObject => (T)base.AssociatedObject;
-    }
-
-    /// <summary>Executes Command with CommandParameter.</summary>
-    public sealed class InvokeCommandAction : TriggerAction<DependencyObject>
-    {
-        public static readonly DependencyProperty CommandProperty = DependencyProperty.Register(
-            "Command", typeof(ICommand), typeof(InvokeCommandAction), new PropertyMetadata(null));
-
-        public static readonly DependencyProperty CommandParameterProperty = DependencyProperty.Register(
-            "CommandParameter", typeof(object), typeof(InvokeCommandAction), new PropertyMetadata(null));
-
-        public ICommand Command
-        {
-            get => (ICommand)GetValue(CommandProperty);
-            set => SetValue(CommandProperty, value);
-        }
-
-        public object CommandParameter
-        {
-            get => GetValue(CommandParameterProperty);
-            set => SetValue(CommandParameterProperty, value);
-        }
-
-        protected override void Invoke(object parameter)
-        {
-            if (Command != null && Command.CanExecute(CommandParameter))
-                Command.Execute(CommandParameter);
-        }
     }
 
     /// <summary>Adds behaviour to the element it is attached to.</summary>
