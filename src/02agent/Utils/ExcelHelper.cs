@@ -22,16 +22,11 @@ namespace PelroLor.Utils
             using (var package = new ExcelPackage(new FileInfo(fileName)))
             {
                 var sheet = package.Workbook.Worksheets.Add(sheetName == "" ? "Sheet1" : sheetName);
-                int row = 1;
-                if (sheetTitle != "")
-                {
-                    sheet.Cells[row++, 1].Value = sheetTitle;
-                }
                 for (int c = 0; c < titles.Count; c++)
                 {
-                    sheet.Cells[row, c + 1].Value = titles[c].ToString();
+                    sheet.Cells[1, c + 1].Value = titles[c].ToString();
                 }
-                FillRows(sheet, row + 1, colNames, dt, new ArrayList(numCols.Split(',')));
+                FillRows(sheet, 2, colNames, dt, new ArrayList(numCols.Split(',')));
                 package.Save();
             }
             return true;
