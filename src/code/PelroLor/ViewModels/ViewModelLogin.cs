@@ -357,7 +357,9 @@ namespace PelroLor.ViewModels
             //用户注册
             SignMobile = "";
             SignCode = "";
-            SignName = ""; SignCompany = ""; SmsCode = "";
+            SignName = "";
+            SignCompany = "";
+            SmsCode = "";
             isSign = 0;
 
             MyCmd = new Prism.Commands.DelegateCommand<object>(OnCmd);
