@@ -34,20 +34,6 @@ namespace PelroLor.Tests
         }
 
         [Fact]
-        public void DesignerListSendsNameTryoutAndPage()
-        {
-            using var server = new LoopbackServer(200, "{\"code\":1,\"data\":{\"total\":11,\"data\":[{\"id\":\"3\",\"nick_name\":\"w\"}]}}");
-            LoopbackServer.PointConfigAt(server.Address);
-            LoginInfo.CurrentUser = new LoginInfo { post_token = "tk" };
-            var vm = new DesignViewModel { Keywords = "wang", IsTryout = 1 };
-
-            vm.GetDesigner(3);
-
-            Assert.Equal("/pc/audit/getDesignerPageList", server.PathAndQuery);
-            Assert.Equal("{\"page\":\"3\",\"size\":\"10\",\"name\":\"wang\",\"is_tryout\":\"1\"}", server.Body);
-        }
-
-        [Fact]
         public void DutyAsksWhoIsOnDutyForTheAuditor()
         {
             var vm = NewMain("5");

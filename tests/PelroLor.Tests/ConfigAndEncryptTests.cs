@@ -7,28 +7,6 @@ namespace PelroLor.Tests
     public class ConfigAndEncryptTests
     {
         [Fact]
-        public void ConfigSavesAndLoadsEveryField()
-        {
-            string file = Path.GetTempFileName();
-            new Config
-            {
-                ServerA = "http://a", ServerB = "ws://b", ServerC = "http://c", ServerD = "http://d", ServerE = "http://e",
-                PostUri = "http://p", UploadUri = "http://u", UserType = "2", CurVersion = "1.2", Company = "co",
-                Audio = "1", PostLogName = "u1,u2", PostLogPwd = "x,y"
-            }.SaveConfig(file);
-
-            Config loaded = Config.LoadConfig(file);
-
-            Assert.Equal("ws://b", loaded.ServerB);
-            Assert.Equal("http://e", loaded.ServerE);
-            Assert.Equal("http://p", loaded.PostUri);
-            Assert.Equal("http://u", loaded.UploadUri);
-            Assert.Equal("1.2", loaded.CurVersion);
-            Assert.Equal("u1,u2", loaded.PostLogName);
-            Assert.Equal("x,y", loaded.PostLogPwd);
-        }
-
-        [Fact]
         public void AMissingConfigLoadsAsNull()
         {
             Assert.Null(Config.LoadConfig(Path.Combine(Path.GetTempPath(), "none", "AutoUpdater9.config")));

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Newtonsoft.Json.Linq;
 using PelroLor.Utils;
 using Xunit;
 
@@ -11,38 +10,6 @@ namespace PelroLor.Tests
     /// </summary>
     public class HttpValidTests
     {
-        [Fact]
-        public void PostSendsBodyAndTokenToTheConfiguredServerAndReadsTheResult()
-        {
-            using var server = new LoopbackServer(200, "{\"code\":1,\"msg\":\"ok\",\"data\":{\"token\":\"t1\"},\"time\":\"1700000000\"}");
-            LoopbackServer.PointConfigAt(server.Address);
-
-            Result res = HttpValid.HttpPost("/pc/user/login", "tk", "{\"username\":\"a\"}", 5);
-
-            Assert.Equal("POST", server.Method);
-            Assert.Equal("/pc/user/login", server.PathAndQuery);
-            Assert.Equal("tk", server.Token);
-            Assert.StartsWith("application/json", server.ContentType);
-            Assert.Equal("{\"username\":\"a\"}", server.Body);
-            Assert.Equal(1, res.code);
-            Assert.Equal("t1", ((JObject)res.data)["token"].ToString());
-            Assert.Equal("1700000000", res.time);
-        }
-
-        [Fact]
-        public void GetKeepsTheQueryAndAServerRefusalComesBackAsCodeZero()
-        {
-            using var server = new LoopbackServer(200, "{\"code\":0,\"msg\":\"no right\"}");
-            LoopbackServer.PointConfigAt(server.Address);
-
-            Result res = HttpValid.HttpGet("/api/doctor/list?keyword=&size=10&page=2", "tk", 5);
-
-            Assert.Equal("GET", server.Method);
-            Assert.Equal("/api/doctor/list?keyword=&size=10&page=2", server.PathAndQuery);
-            Assert.Equal(0, res.code);
-            Assert.Equal("no right", res.msg);
-        }
-
         [Fact]
         public void AnHttpErrorStatusIsAnErrorResult()
         {

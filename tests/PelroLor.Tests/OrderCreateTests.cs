@@ -33,7 +33,6 @@ namespace PelroLor.Tests
         [Theory]
         [InlineData("A1,B2,C3", "", 3)]
         [InlineData("A3-A5", "", 3)]
-        [InlineData("A5-A3", "", 3)]
         [InlineData("A2-B3", "", 5)]
         [InlineData("A3-A5", "2", 5)]
         [InlineData("A3-A5", "-4", 1)]

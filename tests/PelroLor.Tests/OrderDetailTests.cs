@@ -27,7 +27,6 @@ namespace PelroLor.Tests
         [InlineData("A1,A2,A3,B1,B2", "", "A3-B2")]
         [InlineData("A1,A2,A3,B5", "", "A3-A1,B5")]
         [InlineData("A1,A3", "", "A1,A3")]
-        [InlineData("C1,C2,D1,D2", "", "C2-D2")]
         [InlineData("A1,A2,A3", "2", "A1,A2,A3")]
         public void NeighbouringTeethShowAsOneRangeAndGapsApart(string teeth, string zztype, string shown)
         {

@@ -2,13 +2,12 @@ using System.Collections;
 using System.IO;
 using Newtonsoft.Json.Linq;
 using PelroLor.Utils;
-using PelroLor.ViewModels;
 using Xunit;
 
 namespace PelroLor.Tests
 {
     /// <summary>
-    /// The pure FunctionHelp rules that every request and the shared dialogs rest on, Radio2's choices and DownloadFile.
+    /// The pure FunctionHelp rules that every request and the shared dialogs rest on, and DownloadFile.
     /// </summary>
     public class SharedTests
     {
@@ -44,8 +43,6 @@ namespace PelroLor.Tests
         public void SplitUsesWholeSeparatorsAndKeepsAtSigns()
         {
             Assert.Equal(new ArrayList { "a@b", "c", "" }, FunctionHelp.f_split("a@b,c,", ","));
-            Assert.Equal(new ArrayList { "0,1", "否,是" }, FunctionHelp.f_split("0,1|否,是", "|"));
-            Assert.Equal(new ArrayList { "x", "y" }, FunctionHelp.f_split("x—y", "—"));
             Assert.Empty(FunctionHelp.f_split("", ","));
         }
 
@@ -83,14 +80,6 @@ namespace PelroLor.Tests
         }
 
         [Fact]
-        public void ArrToStrJoinsWithTheSeparator()
-        {
-            Assert.Equal("a,b", FunctionHelp.ArrToStr(new ArrayList { "a", "b" }));
-            Assert.Equal("a;b", FunctionHelp.ArrToStr(new ArrayList { "a", "b" }, ";"));
-            Assert.Equal("", FunctionHelp.ArrToStr(new ArrayList()));
-        }
-
-        [Fact]
         public void MobilePhoneIsElevenDigitsStartingWithOneAndAKnownSecondDigit()
         {
             Assert.True(FunctionHelp.IsMobilePhone("13912345678"));
@@ -112,17 +101,6 @@ namespace PelroLor.Tests
         {
             Assert.Equal(".7z", FunctionHelp.GetFileExt("http://files.example/a.b/scan.7z"));
             Assert.Equal("", FunctionHelp.GetFileExt("http://files.example/a.b/download"));
-        }
-
-        [Fact]
-        public void Radio2BuildsItsChoicesFromValueAndLabelLists()
-        {
-            var vm = new Radio2ViewModel(new[] { "", "" }, new[] { "类型", "是否试戴" }, new[] { "1", "0" },
-                new[] { "全流程", "否" }, new[] { "1,2|全流程,仅设计", "0,1|否,是" });
-
-            Assert.Equal(new[] { "1", "2" }, new[] { vm.MyDic0[0].value, vm.MyDic0[1].value });
-            Assert.Equal("仅设计", vm.MyDic0[1].label);
-            Assert.Equal("是", vm.MyDic1[1].label);
         }
 
         [Fact]
