@@ -357,7 +357,9 @@ namespace PelroLor.ViewModels
             //用户注册
             SignMobile = "";
             SignCode = "";
-            SignName = ""; SignCompany = ""; SmsCode = "";
+            SignName = "";
+            SignCompany = "";
+            SmsCode = "";
             isSign = 0;
 
             MyCmd = new Prism.Commands.DelegateCommand<object>(OnCmd);
@@ -958,6 +960,7 @@ namespace PelroLor.ViewModels
                 await Task.Delay(1000);
             }
             mywin.Close();
+            FunctionHelp.DefaultW = null;//登录窗已关，后续提示框重新取首个窗口
         }
 
         public Window mywin;
