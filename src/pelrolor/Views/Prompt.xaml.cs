@@ -15,7 +15,7 @@ namespace PelroLor.Views
         System.Windows.Threading.DispatcherTimer dispatcherTimer;
         public Prompt(string _prompt_title ,string _prompt_value)
         {
-            ret_value = "";
+            ret_value = null;
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
             InitializeComponent();
             txtTitle.Text = _prompt_title;
