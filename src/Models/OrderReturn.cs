@@ -8,6 +8,7 @@ namespace PelroLor.Models
         public int cs { get; set; }
         public int self { get; set; }
         public string? txt { get; set; }
+        public string? is_readed { get; set; }
 
     }
 
