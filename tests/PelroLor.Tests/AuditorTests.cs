@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
+using PelroLor.Models;
 using PelroLor.Utils;
 using PelroLor.ViewModels;
 using Xunit;
@@ -57,6 +59,26 @@ namespace PelroLor.Tests
 
             Assert.Equal("/pc/index/getTips", server.PathAndQuery);
             Assert.Equal("{\"start_time\":\"\"}", server.Body);
+        }
+
+        [Fact]
+        public void MarkingAChatAddsTheLatestMessageOnceAndUnmarkingRemovesIt()
+        {
+            // without the constructor, which asks the server and names WPF types
+            var vm = (OrderLeftViewModel)RuntimeHelpers.GetUninitializedObject(typeof(OrderLeftViewModel));
+            vm.Messages1 = new[] { new ChatInfo { oid = "3" }, new ChatInfo { oid = "4" } };
+            vm.Messages2 = new ChatInfo[0];
+
+            vm.ChatMark("4", "1");
+            vm.ChatMark("9", "1");
+
+            Assert.Equal("4", Assert.Single(vm.Messages2).oid);
+            Assert.Equal(1, vm.MsgNum2);
+
+            vm.ChatMark("4", "0");
+
+            Assert.Empty(vm.Messages2);
+            Assert.Equal(0, vm.MsgNum2);
         }
     }
 }
