@@ -1119,6 +1119,9 @@ namespace PelroLor.ViewModels
                         }
                     };
                 }
+                //两条记录填不满列表时不会滚动，直接取下一页
+                if (scrollViewer != null && scrollViewer.ScrollableHeight == 0 && (mylst as ListBox).Items.Count > 0 && this.Busy == 0)
+                    FunctionHelp.GetAtEndCommand(mylst as DependencyObject, (mylst as ListBox).Tag as DependencyProperty)?.Execute(null);
             }
         }
 
