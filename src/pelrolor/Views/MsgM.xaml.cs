@@ -466,6 +466,7 @@ public partial class MsgM
     {
         beginOnceNum = 0;
         beginOnce();
+        myvm.CheckLoaded(); // 最近联系人滚到底取下一页
 
         FunctionHelp.SetCenter(this);
     }
