@@ -51,6 +51,7 @@ public partial class MsgOne : Window
                     obj.InitMsg -= InitMsg;
                     obj.InitMsg += InitMsg;
                 }
+                myvm.CheckLoaded(); // 所显示标签的列表滚到底取下一页
             }));
         };
 
@@ -361,6 +362,7 @@ public partial class MsgOne : Window
         FunctionHelp.SetCenter(this);
         //最近联系人，同 MsgM 从第一页取
         myvm.CurPageR = 1;
+        myvm.CheckLoaded();
         FunctionHelp.InvokeAsyncMethod(myvm.GetRecent);
     }
 

@@ -552,6 +552,8 @@ namespace PelroLor.ViewModels
             if ((ExCommandParameter)cmdParams == null)
             {
                 Busy = 1;
+                TextBox txtKeywords = mywin.GetChildObject<TextBox>("txtSearch");
+                string keywords = txtKeywords.Text.Trim();
                 Task.Run(async () =>
                 {
                     if (TabIndex == 0)
@@ -562,8 +564,7 @@ namespace PelroLor.ViewModels
                     else
                     {
                         CurPageO++;
-                        TextBox txtKeywords = mywin.GetChildObject<TextBox>("txtSearch");
-                        OnFilter(txtKeywords.Text.Trim());
+                        OnFilter(keywords);
                     }
                     Busy = 0;
                 });
