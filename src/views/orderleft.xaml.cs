@@ -262,5 +262,12 @@ namespace PelroLor.Views
                 myvm.OnClear(1);
             }
         }
+
+        //最新消息滚到底（或填不满列表）时取下一页
+        private void OnScrollEnd(object sender, ScrollChangedEventArgs e)
+        {
+            if (e.VerticalOffset >= (e.OriginalSource as ScrollViewer).ScrollableHeight)
+                myvm.MyCmd.Execute(null);
+        }
     }
 }
