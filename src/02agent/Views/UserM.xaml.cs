@@ -107,6 +107,7 @@ namespace PelroLor.Views
             Window aaa = FunctionHelp.GetWindow(this).Owner;
             FunctionHelp.showInfo2(aa, this);
             aaa.Close();
+            FunctionHelp.DefaultW = null;//主窗口已关，提示框改由登录窗承载
         }
         private void SetVersion(object sender, RoutedEventArgs e)
         {

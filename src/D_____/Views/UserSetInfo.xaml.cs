@@ -30,6 +30,7 @@ namespace PelroLor.Views
             //重新登录
             FunctionHelp.showInfo2(userL, this);
             splashWindow.Close();
+            FunctionHelp.DefaultW = null;//主窗口已关，提示框改由登录窗承载
         }
 
     }
