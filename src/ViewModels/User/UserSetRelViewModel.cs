@@ -79,6 +79,9 @@ namespace PelroLor.ViewModels
                 {
                     string getDataStr2 = JsonConvert.SerializeObject(result.data);
                     MyRels = JsonConvert.DeserializeObject<RelPay[]>(getDataStr2);
+                    //列表重载，勾选随之清空
+                    SelIds = "";
+                    mySelVal.Clear();
                 }
             }
             catch (Exception ex)
