@@ -53,7 +53,7 @@ namespace PelroLor.Views
         /// <param name="e"></param>
         private void Ok_Click(object sender, RoutedEventArgs e)
         {
-            ret_value[0] = myvm.retVal;
+            ret_value[0] = myvm.retVal ?? "0";//未选中时为“0”
             ret_value[1] = cmbFilt.Text;
             if ("0".Equals(ret_value[0]) && Atype == "1")
             {
@@ -88,6 +88,7 @@ namespace PelroLor.Views
 
         private void AUserKeyUp(object sender, KeyEventArgs e)
         {
+            if (e.Key == Key.Enter || e.Key == Key.Up || e.Key == Key.Down) return;//选择项时不重载列表，免得选中项被清掉
             string mkey = (sender as ComboBox).Text.Trim();
             (sender as ComboBox).IsDropDownOpen = true;
             myvm.keywords = mkey;
