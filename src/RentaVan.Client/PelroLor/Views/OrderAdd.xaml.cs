@@ -437,6 +437,7 @@ namespace PelroLor.Views
                             id = mydemand.id, proid = "0", Pos = rawPos, chi_type = chiType, GoodsName = rawGoodsName,
                             GoodsNum = num, JtPlat = mydemand.JtPlat, JtModel = mydemand.JtModel, exclude = "", is_compensate = "0"
                         };
+                        JtValue = jtValue;//按该行的类别复制
                         copyProj(mym);
                     }
                 }
@@ -566,7 +567,7 @@ namespace PelroLor.Views
             if (chi_copy == "1")
             {
                 myvm.SetMat(toothes, gname, 1, JtValue, goods[0], goods[1], goods[2], goods[3]);
-                myvm.Jt0Mate[myvm.Jt0Mate.Length - 1].chi_type = _chi_type;
+                (JtValue == "1" ? myvm.Jt1Mate : myvm.Jt0Mate).Last().chi_type = _chi_type;
             }
             else
             {
