@@ -30,6 +30,7 @@ namespace PelroLor.UserCtrl
             int isNew = int.Parse(((MenuItem)sender).Tag.ToString());
             if (isNew == 8)
             {//牙位/除：RefBtnEvent 从“/”后取需排除的牙位
+                if (string.IsNullOrEmpty(myName)) return;
                 string exclude = FunctionHelp.ShowPrompt("请输入需排除的牙位", myName.Substring(0, 1), this).data as string;
                 if (string.IsNullOrEmpty(exclude)) return;
                 myName += "/" + exclude;
