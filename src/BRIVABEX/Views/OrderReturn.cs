@@ -107,7 +107,7 @@ namespace PelroLor.Views
             {
                 //增加新的
                 myvm.SetMat(toothes, goods_name, 1, JtValue, mydata[0], mydata[1], mydata[2], mydata[3]);
-                myvm.Jt0Mate[myvm.Jt0Mate.Length - 1].chi_type = chi_type;
+                (JtValue == "1" ? myvm.Jt1Mate : myvm.Jt0Mate).Last().chi_type = chi_type;
                 return;
             }
             //更新主体
@@ -258,9 +258,9 @@ namespace PelroLor.Views
         {
             await Task.Yield();
             int wait;
-            for (wait=0 ; myvm.RecoverFlag == 1 &&wait < 50; wait++)
+            for (wait=0 ; myvm != null && myvm.RecoverFlag == 1 &&wait < 50; wait++)
             {
-                System.Threading.Thread.Sleep(100);
+                await Task.Delay(100);
 
             }
             if (myvm == null)
@@ -569,6 +569,7 @@ namespace PelroLor.Views
                     ListBind();
                     break;
                 case "7":
+                    JtValue = "0";
                     copyProj(mydemand);
                     ListBind();
                     break;
@@ -670,6 +671,7 @@ namespace PelroLor.Views
                     ListBind();
                     break;
                 case "7":
+                    JtValue = "1";
                     copyProj(mydemand);
 
                     ListBind();
