@@ -680,7 +680,7 @@ namespace PelroLor.ViewModels
                 if (pos.IndexOf("-") > 0)
                 {
                     string L = th.Pos.Split(pos)[0];
-                    NumC = (L.Length - L.Replace(",", "").Length).ToString();
+                    NumC = th.Pos.IndexOf(pos) < 0 ? "-1" : (L.Length - L.Replace(",", "").Length).ToString();
                 }
                 else
                 {
@@ -900,7 +900,7 @@ namespace PelroLor.ViewModels
             lastT.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#666666"));
             lastT = ControlsSearchHelper.GetChildObject<TextBlock>(parentObject, "");
             lastT.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#438EF7"));
-            CateGory item = MyCat.FindFirst(item => item.title == myParams.ToString());
+            CateGory item = MyCat?.FindFirst(item => item.title == myParams.ToString());
             if (item == null)
             {
                 return;
