@@ -471,7 +471,7 @@ namespace PelroLor.ViewModels
                     return;
                 }
                 path = openFileDialog.FileName;
-                fileEx = path.Substring(path.LastIndexOf(".")).ToLower();
+                fileEx = System.IO.Path.GetExtension(path).ToLower();
                 fileName = openFileDialog.SafeFileName.Replace(",", "");
             }
             else
@@ -700,8 +700,12 @@ namespace PelroLor.ViewModels
             string body = FunctionHelp.f_get_postbody(p, v);
             try
             {
-                HttpValid.HttpPost(URL, LoginInfo.CurrentUser.post_token, body, TimeOut);
-
+                Result result = HttpValid.HttpPost(URL, LoginInfo.CurrentUser.post_token, body, TimeOut);
+                if (!FunctionHelp.CheckOnLine(result.code))
+                {
+                    ErrMsg = "标记失败!" + result.msg;
+                    return;
+                }
                 MessagesNew = MessagesNew.Remove(MessagesNew.FindFirst(item => item.id == v[0]));
                 dealDel();
             }
@@ -1165,7 +1169,11 @@ namespace PelroLor.ViewModels
                                                         {
                                                             tmpChat.msg_type = "1";
                                                         }
-                                                        MessagesNew = MessagesNew.Append(tmpChat);
+                                                        if (tmpChat.msg_type == "1")
+                                                        {
+                                                            tmpChat.contentPath = "../images/ref.png";
+                                                        }
+                                                        MessagesNew = MessagesNew.Append((ChatInfo)FunctionHelp.cloneObjectFn<ChatInfo>(tmpChat));
                                                     }
                                                 }
                                             }
