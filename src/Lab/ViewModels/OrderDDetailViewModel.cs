@@ -492,7 +492,7 @@ namespace PelroLor.ViewModels
 
                         OrderSaveTmp.clinic_id = OrderUpdate.user.id;
                         OrderSaveTmp.sid = this.OrderUpdate.sid;
-                        OrderSaveTmp.factory_name = orderUpdate.factory.company; 
+                        OrderSaveTmp.factory_name = orderUpdate.factory?.company; 
                         OrderSaveTmp.fid = orderUpdate.fid;
                         OrderSaveTmp.fid = orderUpdate.fid;
                         OrderSaveTmp.patient_name = orderUpdate.patient_name;
@@ -589,7 +589,7 @@ namespace PelroLor.ViewModels
                         OrderSaveTmp.file_ks = this.orderUpdate.file_ks;
                         OrderSaveTmp.file_bs = this.orderUpdate.file_bs;
                         OrderSaveTmp.color = this.orderUpdate.color;
-                        OrderSaveTmp.clinic_name = this.orderUpdate.user.nick_name;
+                        OrderSaveTmp.clinic_name = this.orderUpdate.user?.nick_name ?? "";
 
 
                         Jt0Mate = this.OrderSaveTmp.jt0Mate;
@@ -955,7 +955,7 @@ namespace PelroLor.ViewModels
                 if (pos.IndexOf("-") > 0)
                 {
                     string yy = mmp.Pos.Split(pos)[0];
-                    findIndex = ((yy.Length - yy.Replace(",", "").Length)).ToString();
+                    findIndex = mmp.Pos.Split(',').Contains(pos) ? ((yy.Length - yy.Replace(",", "").Length)).ToString() : "-1";
                 }
                 else
                 {
