@@ -571,6 +571,9 @@ namespace PelroLor.Views
             }
             else
             {
+                Material? listed = ImTools.ArrayTools.FindFirst(JtValue == "1" ? myvm.Jt1Mate : myvm.Jt0Mate,
+                    m => m.GoodsName == mydemand.GoodsName && m.Pos == mydemand.Pos);
+                if (listed != null) mydemand = listed;
                 mydemand.id = goods[0];
                 mydemand.GoodsName = goods[1];
                 mydemand.Pos = toothes;
@@ -640,8 +643,8 @@ namespace PelroLor.Views
             UserInfo factory = ((UserInfo)(((ComboBox)sender).SelectedItem));
             if (myvm.FactoryName != factory.company)
             {
-                ChangeFactory(factory.id, factory.company, factory.business_id);
-                myvm.FactoryName = factory.company;
+                if (ChangeFactory(factory.id, factory.company, factory.business_id))
+                    myvm.FactoryName = factory.company;
             }   
         }
         public bool ChangeFactory(string _fid, string _fname, string _business_id)
