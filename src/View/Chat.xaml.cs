@@ -832,7 +832,8 @@ namespace PelroLor.Views
                         Dispatcher.BeginInvoke((Action)(() =>
                         {
                             this.first = 0;
-                            this.myList.ScrollIntoView(this.myList.Items[myList.Items.Count - 1]);
+                            if (myList.Items.Count > 0)
+                                this.myList.ScrollIntoView(this.myList.Items[myList.Items.Count - 1]);
                             t.Start();
                         }));
                     }
