@@ -247,6 +247,7 @@ namespace PelroLor.ViewModels
             if (myResult.code == 0)
             {
                 ErrMsg = myResult.msg;
+                return false;
             }
             return true;
         }
@@ -295,6 +296,7 @@ namespace PelroLor.ViewModels
             if (myResult.code == 0)
             {
                 ErrMsg = myResult.msg;
+                return false;
             }
             return true;
         }
@@ -342,6 +344,7 @@ namespace PelroLor.ViewModels
             if (myResult.code == 0)
             {
                 ErrMsg = myResult.msg;
+                return false;
             }
             return true;
         }
@@ -625,6 +628,9 @@ namespace PelroLor.ViewModels
                 catch (Exception)
                 {
                     Loading = 0;
+                    loadingTimer.Stop();
+                    loadingTimer.Tick -= LoadingTimer_Tick;
+                    FunctionHelp.hideWait(myPage, "下载失败！");
                 }
             });
         }

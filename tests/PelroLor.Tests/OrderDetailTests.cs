@@ -70,5 +70,21 @@ namespace PelroLor.Tests
                 Assert.Equal("{\"id\":\"12\"}", server.Body);
             }
         }
+
+        [Fact]
+        public void AnOldDataFileThatTheServerRefusesIsAFailedDownload()
+        {
+            LoginInfo.CurrentUser = new LoginInfo { id = "5", UserType = "9", post_token = "tk" };
+            var vm = RuntimeHelpers.GetUninitializedObject(typeof(FetchDataBakViewModel));
+            using var server = new LoopbackServer(500, "");
+            LoopbackServer.PointConfigAt(server.Address);
+
+            var files = (System.Threading.Tasks.Task<bool>)typeof(FetchDataBakViewModel)
+                .GetMethod("GetFilesB", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(vm, new object[] { System.IO.Path.GetTempPath(), "u1" });
+
+            Assert.False(files.Result);
+            Assert.Equal("/api/medit/getMdtCaseFiles", server.PathAndQuery);
+        }
     }
 }
