@@ -354,7 +354,9 @@ namespace PelroLor.ViewModels
                 }
                 catch (Exception)
                 {
-                    Loading = 0;
+                    loadingTimer.Stop();
+                    loadingTimer.Tick -= LoadingTimer_Tick;
+                    FunctionHelp.hideWait(myPage, "下载失败！");
                 }
             });
         }
