@@ -251,7 +251,7 @@ namespace PelroLor.ViewModels
             };
             GetCategory();
             Items = new Dictionary<string, object>();
-            foreach (CateGory p in MyCat0)
+            foreach (CateGory p in MyCat0 ?? new CateGory[0])
             {
                 this.Items.Add(p.id, p.title);
             }
