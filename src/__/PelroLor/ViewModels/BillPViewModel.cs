@@ -340,7 +340,7 @@ namespace PelroLor.ViewModels
                     break;
                 case "btnExport":
                     BillAll = null;
-                    Task.Run(async () =>
+                    Task fetch = Task.Run(async () =>
                     {
                         GetPunish(-1, 0);
                     });
@@ -355,9 +355,14 @@ namespace PelroLor.ViewModels
                         return;
                     }               
 
-                    while (BillAll == null)
+                    while (BillAll == null && !fetch.IsCompleted)
                     {
                         await Task.Yield();
+                    }
+                    if (BillAll == null)
+                    {
+                        FunctionHelp.ShowMsgBox("导出失败！", 2);
+                        return;
                     }
                     string col = "订单号,设计师,审核员,处罚金额,时间";
                     string bodys = "order,designer_name,admin_name,money,create_time";
