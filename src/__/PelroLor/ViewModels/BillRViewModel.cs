@@ -217,7 +217,7 @@ namespace PelroLor.ViewModels
                     break;
                 case "btnExport":
                     BillAll = null;
-                    Task.Run(async () =>
+                    var exportTask = Task.Run(async () =>
                     {
                         MultiSearch(-1);
                     });
@@ -232,9 +232,13 @@ namespace PelroLor.ViewModels
                         return;
                     }               
 
-                    while (BillAll == null)
+                    while (BillAll == null && !exportTask.IsCompleted)
                     {
                         await Task.Yield();
+                    }
+                    if (BillAll == null)
+                    {
+                        return;
                     }
 
                     foreach (var item in BillAll)
