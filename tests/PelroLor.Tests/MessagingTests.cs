@@ -96,6 +96,17 @@ namespace PelroLor.Tests
         }
 
         [Fact]
+        public void UnreadCountAddsUpEveryConversationAfterAReadOne()
+        {
+            var vm = BareMsgM();
+            vm.RecentMsgM = new[] { new MsgInfo { read = "0" }, new MsgInfo { read = "3" }, new MsgInfo { read = "2" } };
+
+            vm.ComputeMsgMNum();
+
+            Assert.Equal("5", vm.MsgMNum);
+        }
+
+        [Fact]
         public void MsgMRecentListAsksForThePageOfConversations()
         {
             LogIn();

@@ -251,7 +251,7 @@ namespace PelroLor.ViewModels
             {
                 if (RecentMsgM[j].read == "0")
                 {
-                    break;
+                    continue;
                 }
                 if (!String.IsNullOrEmpty(RecentMsgM[j].read))
                 {
@@ -380,7 +380,7 @@ namespace PelroLor.ViewModels
                     return;
                 }
                 path = openFileDialog.FileName;
-                fileEx = path.Substring(path.LastIndexOf(".")).ToLower(); //获取文件的扩展名 
+                fileEx = System.IO.Path.GetExtension(path).ToLower(); //获取文件的扩展名 
                 fileName = openFileDialog.SafeFileName.Replace(",", "");
             }
             else
@@ -544,6 +544,11 @@ namespace PelroLor.ViewModels
             try
             {
                 Result myRes = HttpValid.HttpPost(url, LoginInfo.CurrentUser.post_token, postBody, timeout);
+                if (!FunctionHelp.CheckOnLine(myRes.code))
+                {
+                    this.ErrMsgM = "标记失败!" + myRes.msg;
+                    return;
+                }
                 MessagesNew = MessagesNew.Remove(MessagesNew.FindFirst(item => item.id == bodyv[0]));
                 dealDel();
             }

@@ -331,7 +331,7 @@ namespace PelroLor.ViewModels
             string url = "/api/common/upload";
             int timeOut = 30;
             strServepath = "user/" + DateTime.Now.ToString("yyyy-MM-dd");
-            string ext = filePath.Substring(filePath.LastIndexOf(".")).ToLower();
+            string ext = System.IO.Path.GetExtension(filePath).ToLower();
             string pNames = "?serverPath=" + strServepath + "&name=" + Guid.NewGuid().ToString().Replace("-", "") + ext;
             try
             {
