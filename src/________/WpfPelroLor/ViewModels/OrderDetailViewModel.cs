@@ -1087,7 +1087,7 @@ namespace PelroLor.ViewModels
                 return;
             }
             myFile = ofd.FileName;
-            string fileExt = myFile.Substring(myFile.LastIndexOf("."));
+            string fileExt = System.IO.Path.GetExtension(myFile);
             string fileType = myEx.Parameter.ToString();
             string url = "/api/common/upload";
             int seconds = 30;
@@ -1396,9 +1396,9 @@ namespace PelroLor.ViewModels
                             }
                             FileKs = OrderUpdate.file_ks;
 
-                            this.OrderSaveTmp.clinic_id = orderUpdate.user.id;
+                            this.OrderSaveTmp.clinic_id = orderUpdate.user?.id ?? this.OrderSaveTmp.clinic_id;
                             this.OrderSaveTmp.sid = this.OrderUpdate.sid;
-                            this.OrderSaveTmp.factory_name = orderUpdate.factory.company;
+                            this.OrderSaveTmp.factory_name = orderUpdate.factory?.company;
                             this.OrderSaveTmp.fid = orderUpdate.fid;
                             this.OrderSaveTmp.patient_name = orderUpdate.patient_name;
                             this.OrderSaveTmp.patient_sex = orderUpdate.patient_sex;
@@ -1517,7 +1517,7 @@ namespace PelroLor.ViewModels
                             this.OrderSaveTmp.file_ks = orderUpdate.file_ks;
                             this.OrderSaveTmp.file_bs = orderUpdate.file_bs;
                             this.OrderSaveTmp.color = orderUpdate.color;
-                            this.OrderSaveTmp.clinic_name = orderUpdate.user.nick_name;//诊所名称
+                            this.OrderSaveTmp.clinic_name = orderUpdate.user?.nick_name ?? "";//诊所名称
 
                             Jt0Mate = OrderSaveTmp.jt0Mate;
                             Jt1Mate = OrderSaveTmp.jt1Mate;
@@ -1530,8 +1530,8 @@ namespace PelroLor.ViewModels
 
                         OrderSaveTmp.status = OrderUpdate.status;
                         OrderSaveTmp.illegal_design = OrderUpdate.illegal_design;
-                        OrderSaveTmp.patient_sex = OrderSaveTmp.patient_sex == "1" ? "男" : "女";
-                        OrderSaveTmp.type = OrderSaveTmp.type == "1" ? "全流程" : "仅设计";
+                        OrderSaveTmp.patient_sex = orderUpdate.patient_sex == "1" ? "男" : "女";
+                        OrderSaveTmp.type = orderUpdate.type == "1" ? "全流程" : "仅设计";
                         checkByStatus();
                         GetClinic(OrderSaveTmp.clinic_name);
 
