@@ -107,6 +107,14 @@ namespace PelroLor.Tests
         }
 
         [Fact]
+        public void AHistoryTextWithALinkAndNoDotIsNotAPicture()
+        {
+            // ChatViewModel.GetMessage asks checkPic2 of every piece that holds "http"
+            Assert.False(FunctionHelp.checkPic2("see http"));
+            Assert.True(FunctionHelp.checkPic2("http://f/a.png"));
+        }
+
+        [Fact]
         public void MsgMRecentListAsksForThePageOfConversations()
         {
             LogIn();

@@ -47,11 +47,11 @@ namespace PelroLor.Utils
         /// <summary>
         /// Vedio是否在计时
         /// </summary>
-        public static bool IsPlayed1 { get; private set; } = false;
+        public static bool IsPlayed1 { get; private set; } = true;
         /// <summary>
         /// Audio是否在计时
         /// </summary>
-        public static bool IsPlayed2 { get; private set; } = false;
+        public static bool IsPlayed2 { get; private set; } = true;
         public static bool IsPlayFirst { get; private set; } = true;
         /// <summary>
         /// 待播放的
@@ -658,7 +658,7 @@ namespace PelroLor.Utils
         {
             if (!fileEx.StartsWith("."))
             {
-                fileEx = fileEx.Substring(fileEx.LastIndexOf("."));
+                fileEx = fileEx.Substring(Math.Max(0, fileEx.LastIndexOf(".")));
             }
             if (!fileEx.StartsWith("."))
             {
@@ -680,7 +680,7 @@ namespace PelroLor.Utils
         {
             if (!fileEx.StartsWith("."))
             {
-                fileEx = fileEx.Substring(fileEx.LastIndexOf("."));
+                fileEx = fileEx.Substring(Math.Max(0, fileEx.LastIndexOf(".")));
             }
             if (!fileEx.StartsWith("."))
             {
@@ -1927,6 +1927,7 @@ namespace PelroLor.Utils
             }
             currentProcess = Process.GetCurrentProcess();
             timer.Interval = new TimeSpan(0, 0, restartSec);
+            timer.Tick -= new EventHandler(Reload);
             timer.Tick += new EventHandler(Reload);
             timer.Start();
             return false;
@@ -3521,7 +3522,7 @@ namespace PelroLor.Utils
             {
                 FunctionHelp.Log("OrderUpPictErr", ex.Message);
             }
-            return ",";
+            return content + ",";
         }
         public static bool CheckServerFile(string url)
         {
