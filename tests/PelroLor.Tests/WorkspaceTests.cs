@@ -117,6 +117,12 @@ namespace PelroLor.Tests
             Assert.Equal("2;3", vm.GetPars());
             vm.PId = "1";
             Assert.Equal("", vm.GetPars());
+
+            // a department outside the root's branch: the walk ends at the top instead of spinning
+            vm.RootId = "2";
+            vm.DeptS[2].pid = "1";
+            vm.PId = "3";
+            Assert.True(System.Threading.Tasks.Task.Run(() => vm.GetPars()).Wait(5000));
         }
     }
 }

@@ -481,7 +481,8 @@ namespace PelroLor.ViewModels
                     }
                     tmpPId = item.pid;
                 }
-
+                else
+                    break;
             }
             return result;
         }
