@@ -318,8 +318,8 @@ namespace RisCaptureLib
                 return null;
             }
             Int32Rect px = new Int32Rect((int)Math.Max(0, sel.X * scale), (int)Math.Max(0, sel.Y * scale), 0, 0);
-            px.Width = (int)Math.Min(sel.Width * scale, screen.PixelWidth - px.X);
-            px.Height = (int)Math.Min(sel.Height * scale, screen.PixelHeight - px.Y);
+            px.Width = (int)Math.Min(sel.Width * scale - Math.Max(0, -sel.X * scale), screen.PixelWidth - px.X);
+            px.Height = (int)Math.Min(sel.Height * scale - Math.Max(0, -sel.Y * scale), screen.PixelHeight - px.Y);
             if (px.Width <= 0 || px.Height <= 0)
             {
                 return null;
