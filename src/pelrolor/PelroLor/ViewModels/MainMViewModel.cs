@@ -889,7 +889,7 @@ namespace PelroLor.ViewModels
 
                     if (CurPageM == 1)
                     {
-                        if (this.Messages1 == null)
+                        if (this.Messages1 == null || this.Messages1.Length == 0)
                             this.Messages1 = Messages0;
                         else
                             RefMsg();

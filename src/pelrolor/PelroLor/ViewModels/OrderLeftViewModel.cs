@@ -1008,7 +1008,7 @@ namespace PelroLor.ViewModels
                         {
                             if(msgtype == "1")
                             {
-                                if (Messages1 == null)
+                                if (Messages1 == null || Messages1.Length == 0)
                                 {
                                     Messages1 = Messages0;
                                 }
