@@ -290,7 +290,6 @@ namespace PelroLor.ViewModels
                             else
                             {
                                 tmpDuty.read = "0";
-                                tmpDuty.content = "test";
                             }
                         }
                         if (CurPageR == 1)
@@ -327,7 +326,7 @@ namespace PelroLor.ViewModels
             {
                 if (this.RecentMsgOne[i].read == "0")
                 {
-                    break;
+                    continue;
                 }
                 else
                 {
@@ -471,7 +470,7 @@ namespace PelroLor.ViewModels
                 if (openFileD.ShowDialog().GetValueOrDefault())
                 {
                     path = openFileD.FileName;
-                    fileEx = path.Substring(path.LastIndexOf(".")).ToLower();
+                    fileEx = Path.GetExtension(path).ToLower();
                     fileName = openFileD.SafeFileName.Replace(",", "");
                 }
                 else
@@ -633,6 +632,11 @@ namespace PelroLor.ViewModels
             try
             {
                 Result result = HttpValid.HttpPost(uri, LoginInfo.CurrentUser.post_token, body, timeout);
+                if (!FunctionHelp.CheckOnLine(result.code))
+                {
+                    ErrMsgOne = "标记失败!" + result.msg;
+                    return;
+                }
                 MessagesNew = MessagesNew.Remove<ChatInfo>(MessagesNew.FindFirst(item => item.id == msgId));
                 dealDel();
             }
