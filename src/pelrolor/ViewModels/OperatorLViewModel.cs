@@ -125,6 +125,7 @@ namespace PelroLor.ViewModels
                             {
                                 MyTitle = dpTemp.title;
                                 RootId = dpTemp.id;
+                                Members = dpTemp.member;
                             }
                         }
                     }
@@ -152,7 +153,7 @@ namespace PelroLor.ViewModels
             HttpValid.Init();
             string strApi = "/api/department/edit";
             int iTimeOut = 30;
-            string postBody = FunctionHelp.f_get_postbody(new string[] { "id", "member" }, new string[] { Id, Members });
+            string postBody = FunctionHelp.f_get_postbody(new string[] { "id", "member" }, new string[] { this.Id=="0"?this.rootId:this.Id, Members });
             Result result = null;
             try
             {
