@@ -761,7 +761,7 @@ namespace PelroLor.ViewModels
             while (RecoverFlag == 1 && i < 100)
             {
                 i++;
-                Task.Delay(100);
+                Task.Delay(100).Wait();
             }
         }
         public void SetJtB(int flag, Dictionary<string, ArrayList> jtB)
@@ -1407,6 +1407,7 @@ namespace PelroLor.ViewModels
                             if (UserType == "4")
                             {
                                 RelPay[] myRels = JsonConvert.DeserializeObject<RelPay[]>(data);
+                                Clinics = new AuditInfo[0];
                                 if (myRels != null)
                                 {
                                     foreach (RelPay myRl in myRels)
