@@ -712,7 +712,7 @@ namespace PelroLor.ViewModels
             }
 
             path = openFileDialog.FileName;
-            string exName = path.Substring(path.LastIndexOf("."));
+            string exName = System.IO.Path.GetExtension(path);
             string fileType= exCommandParameter.Parameter.ToString();
             string Url = "/api/common/upload";
             int timeout = 30;
@@ -1068,9 +1068,9 @@ namespace PelroLor.ViewModels
                                 }
                             }
                             FileKs = orderUpdate.file_ks;
-                            OrderSaveTmp.clinic_id = orderUpdate.user.id;
+                            OrderSaveTmp.clinic_id = orderUpdate.user?.id ?? OrderSaveTmp.clinic_id;
                             OrderSaveTmp.sid = OrderUpdate.sid;
-                            OrderSaveTmp.factory_name = orderUpdate.factory.company;
+                            OrderSaveTmp.factory_name = orderUpdate.factory?.company;
                             OrderSaveTmp.fid = orderUpdate.fid;
 
                             
@@ -1205,7 +1205,7 @@ namespace PelroLor.ViewModels
                             OrderSaveTmp.file_ks = orderUpdate.file_ks;
                             OrderSaveTmp.file_bs = orderUpdate.file_bs;
                             OrderSaveTmp.color = orderUpdate.color;
-                            OrderSaveTmp.clinic_name = orderUpdate.user.nick_name;
+                            OrderSaveTmp.clinic_name = orderUpdate.user?.nick_name ?? "";
                             Jt0Mate = OrderSaveTmp.jt0Mate;
                             Jt1Mate = OrderSaveTmp.jt1Mate;
                         }
@@ -1219,8 +1219,8 @@ namespace PelroLor.ViewModels
                         };
                         OrderSaveTmp.status = orderUpdate.status;
                         OrderSaveTmp.illegal_design = orderUpdate.illegal_design;
-                        OrderSaveTmp.patient_sex = (OrderSaveTmp.patient_sex == "1") ? "男" : "女";
-                        OrderSaveTmp.type = (OrderSaveTmp.type == "1") ? "全流程" : "仅设计";
+                        OrderSaveTmp.patient_sex = (orderUpdate.patient_sex == "1") ? "男" : "女";
+                        OrderSaveTmp.type = (orderUpdate.type == "1") ? "全流程" : "仅设计";
                         checkByStatus();
                         GetClinic(OrderSaveTmp.clinic_name);
                     }
