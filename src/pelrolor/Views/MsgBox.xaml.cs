@@ -52,31 +52,31 @@ public partial class MsgBox
     }
     private void Exit_Click(object sender, RoutedEventArgs e)
     {
-        if (dispatcherTimer == null)
+        if (dispatcherTimer != null)
         {
-            return;
+            dispatcherTimer.Stop();
         }
-        dispatcherTimer.Stop();
         DialogResult = null;
         Close();
     }
     private void Ok_Click(object sender, RoutedEventArgs e)
     {
-        if (dispatcherTimer == null)
+        if (dispatcherTimer != null)
         {
-            return;
+            dispatcherTimer.Stop();
         }
-        dispatcherTimer.Stop();
         DialogResult = true;
         Close();
     }
     private void Cancel_Click(object sender, RoutedEventArgs e)
     {
+        dispatcherTimer?.Stop();
         DialogResult = false;
         Close();
     }
     private void MyEscape(object sender, CanExecuteRoutedEventArgs e)
     {
+        dispatcherTimer?.Stop();
         Close();
     }
 
