@@ -515,7 +515,7 @@ public partial class MsgM
                 return;
             }
 
-            var width = img.RenderSize.Width;
+            var width = Dispatcher.Invoke(() => img.RenderSize.Width);
             if (width >= 400)
             {
                 Dispatcher.Invoke(() =>
