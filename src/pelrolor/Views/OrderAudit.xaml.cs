@@ -388,6 +388,7 @@ namespace PelroLor.Views
                 int nlen = myOrder.design.nick_name.Length;
                 myOrder.design.nick_name = myOrder.design.nick_name.Substring(0, nlen > 4 ? 4 : nlen);
             }
+            dr.ClearValue(Control.ForegroundProperty);
             dr.ToolTip = " 送件日期:" +  myOrder.send_time;
             myOrder.pro_types = (myOrder.is_urgent == "1" ? "急-" : "") +
                (myOrder.is_return == "0" ? "正做" : "返工") +
@@ -396,19 +397,22 @@ namespace PelroLor.Views
             if(myOrder.is_ask == "1")
             {
                 myOrder.audit_btn = ""; myOrder.cancel_btn = "取消待问";
-                myOrder.status_name = myOrder.status_name + "-审核待问";
+                if (!(myOrder.status_name ?? "").EndsWith("-审核待问"))
+                    myOrder.status_name = myOrder.status_name + "-审核待问";
                 dr.Foreground = Brushes.Green;
             }
             if (myOrder.is_ask == "2")
             {
                 myOrder.audit_btn = ""; myOrder.cancel_btn = "取消待问";
-                myOrder.status_name = myOrder.status_name + "-设计待问";
+                if (!(myOrder.status_name ?? "").EndsWith("-设计待问"))
+                    myOrder.status_name = myOrder.status_name + "-设计待问";
                 dr.Foreground = Brushes.Green;
             }
             if (myOrder.is_ask == "3")
             {
                 myOrder.audit_btn = ""; myOrder.cancel_btn = "取消待问";
-                myOrder.status_name = myOrder.status_name + "-工厂待问";
+                if (!(myOrder.status_name ?? "").EndsWith("-工厂待问"))
+                    myOrder.status_name = myOrder.status_name + "-工厂待问";
                 dr.Foreground = Brushes.Green;
             }
             if (myOrder.status == "2")
