@@ -80,26 +80,27 @@ namespace PelroLor.Views
                 var len = order.design.nick_name.Length;
                 order.design.nick_name = order.design.nick_name.Substring(0, (len > 4) ? 4 : len);
             }
+            row.ClearValue(Control.ForegroundProperty);
             row.ToolTip = " 送件日期:" + order.send_time;
             order.pro_types = (order.is_urgent == "1" ? "急-" : "")
                     + (order.is_return == "0" ? "正做" : "返工") + (order.type == "1" ? "(全)" : "(设)") + FunctionHelp.GetTestName(order.is_test, order.is_testr, "-");
             if (order.is_ask == "1") {
                 order.audit_btn = "";
                 order.cancel_btn = "取消待问";
-                order.status_name = order.status_name + "-审核待问";
+                order.status_name = (order.status_name ?? "").EndsWith("-审核待问") ? order.status_name : order.status_name + "-审核待问";
                 row.Foreground = Brushes.Green;
             }
             if (order.is_ask == "2")
             {
                 order.audit_btn = "";
                 order.cancel_btn = "取消待问";
-                order.status_name = order.status_name + "-设计待问";
+                order.status_name = (order.status_name ?? "").EndsWith("-设计待问") ? order.status_name : order.status_name + "-设计待问";
                 row.Foreground = Brushes.Green;
             }
             if (order.is_ask == "3") {
                 order.audit_btn = "";
                 order.cancel_btn = "取消待问";
-                order.status_name = order.status_name + "-工厂待问";
+                order.status_name = (order.status_name ?? "").EndsWith("-工厂待问") ? order.status_name : order.status_name + "-工厂待问";
                 row.Foreground = Brushes.Green;
             }
             if (order.status != "2")

@@ -65,6 +65,7 @@ namespace PelroLor.Views
             var row = e.Row;
             var model = (OrderInfo)row.Item;
             if (model == null) return;
+            row.ClearValue(Control.ForegroundProperty);
 
             //先判断审稿，决定颜色
             if (string.IsNullOrEmpty(model.audit_id))
