@@ -119,7 +119,7 @@ namespace PelroLor.Views
             if (chi_copy == "1")
             {
                 myvm.SetMat(toothes, materialName, 1, JtValue, workPro[0], workPro[1], workPro[2], workPro[3]);
-                myvm.Jt0Mate[myvm.Jt0Mate.Length - 1].chi_type = chi_type;
+                (JtValue == "1" ? myvm.Jt1Mate : myvm.Jt0Mate)[^1].chi_type = chi_type;
             }
             else
             {
@@ -230,7 +230,7 @@ namespace PelroLor.Views
             int runNum = 0;
             while (myvm != null && myvm.RecoverFlag == 1 && runNum < 50)
             {
-                Thread.Sleep(100);
+                await Task.Delay(100);
                 runNum++;
             }
             if (myvm == null)
@@ -766,6 +766,7 @@ namespace PelroLor.Views
                     ListBind();
                     break;
                 case "7":
+                    JtValue = "0";
                     copyProj(mydemand);
                     ListBind();
                     break;
@@ -856,6 +857,7 @@ namespace PelroLor.Views
                     ListBind();
                     break;
                 case "7":
+                    JtValue = "1";
                     copyProj(mydemand);
                     ListBind();
                     break;
@@ -1411,7 +1413,7 @@ namespace PelroLor.Views
             Material[] tmpMate = null;
             if (proArr[0] != null)
             {
-                myvm.OrderSave.jt0Mate = myvm.Jt0Mate.Append(proArr[0]);
+                myvm.OrderSave.jt0Mate = myvm.Jt0Mate;
                 tmpMate = proArr[0];
                 if (tmpMate.Length > 0)
                 {
@@ -1420,7 +1422,7 @@ namespace PelroLor.Views
             }
             if (proArr[1] != null)
             {
-                myvm.OrderSave.jt1Mate = myvm.Jt1Mate.Append(proArr[1]);
+                myvm.OrderSave.jt1Mate = myvm.Jt1Mate;
                 tmpMate = proArr[1];
                 if (tmpMate.Length > 0)
                 {
