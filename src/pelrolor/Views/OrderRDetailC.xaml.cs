@@ -218,7 +218,7 @@ namespace PelroLor.Views
             int i = 0;
             while (myvm != null && myvm.RecoverFlag == 1 && i < 50)
             {
-                System.Threading.Thread.Sleep(100);
+                await Task.Delay(100);
                 i++;
             }
             if (myvm == null) return;
@@ -645,7 +645,7 @@ namespace PelroLor.Views
             Material[] ms = null;
             if (jt[0] != null)
             {
-                myvm.OrderSave.jt0Mate = myvm.Jt0Mate.Append(jt[0]);
+                myvm.OrderSave.jt0Mate = myvm.Jt0Mate;
                 ms = jt[0];
                 if (ms.Length > 0)
                 {
@@ -654,7 +654,7 @@ namespace PelroLor.Views
             }
             if (jt[1] != null)
             {
-                myvm.OrderSave.jt1Mate = myvm.Jt1Mate.Append(jt[1]);
+                myvm.OrderSave.jt1Mate = myvm.Jt1Mate;
                 ms = jt[1];
                 if (ms.Length > 0)
                 {
