@@ -178,9 +178,9 @@ namespace PelroLor.ViewModels
                     {
                         MyOperator.name += "(" + MyOperator.mobile + ")";
                     }
-                    OrderSaveTmp.clinic_id = orderUpdate.user.id;
+                    OrderSaveTmp.clinic_id = orderUpdate.user?.id ?? OrderSaveTmp.clinic_id;
                     OrderSaveTmp.sid = OrderUpdate.sid;
-                    OrderSaveTmp.factory_name = orderUpdate.factory.company;
+                    OrderSaveTmp.factory_name = orderUpdate.factory?.company;
                     OrderSaveTmp.fid = orderUpdate.fid;
                     OrderSaveTmp.fid = orderUpdate.fid;
                     OrderSaveTmp.patient_name = orderUpdate.patient_name;
@@ -298,7 +298,7 @@ namespace PelroLor.ViewModels
                     OrderSaveTmp.file_ks = orderUpdate.file_ks;
                     OrderSaveTmp.file_bs = orderUpdate.file_bs;
                     OrderSaveTmp.color = orderUpdate.color;
-                    OrderSaveTmp.clinic_name = orderUpdate.user.nick_name;
+                    OrderSaveTmp.clinic_name = orderUpdate.user?.nick_name ?? "";
 
                     if (OrderUpdate.file_pro != null && OrderUpdate.file_pro.Length > 0 && OrderUpdate.file_pro[0].filepath != "")
                     {

@@ -286,7 +286,7 @@ namespace PelroLor.ViewModels
                 return;
             }
             selFile = OpenFileDialog2.FileName;
-            string myExt = selFile.Substring(selFile.LastIndexOf("."));
+            string myExt = System.IO.Path.GetExtension(selFile);
             string fileType = exc.Parameter.ToString();
             string api = "/api/common/upload";
             int timeout = 30;
@@ -505,9 +505,9 @@ namespace PelroLor.ViewModels
                         }
 
 
-                        OrderSaveTmp.clinic_id = orderUpdate.user.id;
+                        OrderSaveTmp.clinic_id = orderUpdate.user?.id ?? OrderSaveTmp.clinic_id;
                         OrderSaveTmp.sid = OrderUpdate.sid;
-                        OrderSaveTmp.factory_name = orderUpdate.factory.company;
+                        OrderSaveTmp.factory_name = orderUpdate.factory?.company;
                         OrderSaveTmp.fid = orderUpdate.fid;
 
                         OrderSaveTmp.fid = orderUpdate.fid;
@@ -596,7 +596,7 @@ namespace PelroLor.ViewModels
                         OrderSaveTmp.file_ks = orderUpdate.file_ks;
                         OrderSaveTmp.file_bs = orderUpdate.file_bs;
                         OrderSaveTmp.color = orderUpdate.color;
-                        OrderSaveTmp.clinic_name = orderUpdate.user.nick_name;
+                        OrderSaveTmp.clinic_name = orderUpdate.user?.nick_name ?? "";
 
                         Jt0Mate = OrderSaveTmp.jt0Mate;
                         Jt1Mate = OrderSaveTmp.jt1Mate;

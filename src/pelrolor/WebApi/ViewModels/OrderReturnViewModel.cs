@@ -786,9 +786,9 @@ namespace PelroLor.ViewModels
                         {
                             MyUserInfo.nick_name = (string.IsNullOrEmpty(MyUserInfo.nick_name) ? MyUserInfo.company : MyUserInfo.nick_name);
                         }
-                        OrderSaveTmp.clinic_id = orderUpdate.user.id;
+                        OrderSaveTmp.clinic_id = orderUpdate.user?.id ?? OrderSaveTmp.clinic_id;
                         OrderSaveTmp.sid = OrderUpdate.sid;
-                        OrderSaveTmp.factory_name = orderUpdate.factory.company;
+                        OrderSaveTmp.factory_name = orderUpdate.factory?.company;
                         OrderSaveTmp.fid = orderUpdate.fid;
                         OrderSaveTmp.fid = orderUpdate.fid;
                         OrderSaveTmp.patient_name = orderUpdate.patient_name;
@@ -859,7 +859,7 @@ namespace PelroLor.ViewModels
                         OrderSaveTmp.file_ks = orderUpdate.file_ks;
                         OrderSaveTmp.file_bs = orderUpdate.file_bs;
                         OrderSaveTmp.color = orderUpdate.color;
-                        OrderSaveTmp.clinic_name = orderUpdate.user.nick_name;
+                        OrderSaveTmp.clinic_name = orderUpdate.user?.nick_name ?? "";
                         Jt0Mate = OrderSaveTmp.jt0Mate;
                         Jt1Mate = OrderSaveTmp.jt1Mate;
                         JtB0Dis=new List<string>() { 
