@@ -766,7 +766,10 @@ namespace PelroLor.Views
                     this.Dispatcher.BeginInvoke((Delegate)new Action(() =>
                     {
                         first = 0;
-                        myList.ScrollIntoView(myList.Items[myList.Items.Count - 1]);
+                        if (myList.Items.Count > 0)
+                        {
+                            myList.ScrollIntoView(myList.Items[myList.Items.Count - 1]);
+                        }
                         t.Start();
                     }));
                 }
