@@ -306,7 +306,7 @@ namespace PelroLor.Views
                     }
                 }
             }
-            if (MyPage is OrderRDetail)
+            if (MyPage is OrderRDetail && CurStep != 2)
             {
                 OrderRDetailViewModel myvm = (MyPage as OrderRDetail).DataContext as OrderRDetailViewModel;
                 myvm.Jt1Mate = jt1Mate;

@@ -114,7 +114,7 @@ namespace PelroLor.Views
             if (chiCopy == "1")
             {
                 myvm.SetMat(mypos, mygoodsName, 1, JtValue, propInf[0], propInf[1], propInf[2], propInf[3]);
-                myvm.Jt0Mate[myvm.Jt0Mate.Length - 1].chi_type = chiType;
+                (JtValue == "1" ? myvm.Jt1Mate : myvm.Jt0Mate).Last().chi_type = chiType;
             }
             else
             {
@@ -246,7 +246,7 @@ namespace PelroLor.Views
             int nums = 0;
             while (myvm != null && myvm.RecoverFlag == 1 && nums < 50)
             {
-                Thread.Sleep(100);
+                await Task.Delay(100);
                 nums++;
             }
             if (myvm == null) { return; }
@@ -705,6 +705,7 @@ namespace PelroLor.Views
                     ListBind();
                     break;
                 case "7":
+                    JtValue = "0";
                     copyProj(mydemand);
                     ListBind();
                     break;
@@ -795,6 +796,7 @@ namespace PelroLor.Views
                     ListBind();
                     break;
                 case "7":
+                    JtValue = "1";
                     copyProj(mydemand);
                     ListBind();
                     break;
@@ -1208,7 +1210,7 @@ namespace PelroLor.Views
             Material[] objects = null;
             if (mymats[0] != null)
             {
-                myvm.OrderSave.jt0Mate = myvm.Jt0Mate.Append(mymats[0]);
+                myvm.OrderSave.jt0Mate = myvm.Jt0Mate;
                 objects = (Material[])mymats[0];
                 if (objects.Length > 0)
                 {
@@ -1217,7 +1219,7 @@ namespace PelroLor.Views
             }
             if (mymats[1] != null)
             {
-                myvm.OrderSave.jt1Mate = myvm.Jt1Mate.Append(mymats[1]);
+                myvm.OrderSave.jt1Mate = myvm.Jt1Mate;
                 objects = (Material[])mymats[1];
                 if (objects.Length > 0)
                 {
