@@ -798,7 +798,7 @@ namespace PelroLor.UserCtrl
                 {
                     if (i == 8) { break; }
                     checkVal = toothName + (i + 1).ToString();
-                    if (myTooth.FindFirst(item => item.pos == checkVal) == null || checkLq(checkVal) == 1)
+                    if (myTooth.FindFirst(item => item.pos == checkVal && item.jt0 == "1") == null || checkLq(checkVal) == 1)
                     {
                         break;
                     }
@@ -899,7 +899,7 @@ namespace PelroLor.UserCtrl
             if (dealType == "0")
             {
                 this.batDeal = 1;
-                Material ContextMat = this.myvm.Jt0Mate.FindFirst(item => item.uniid == this.seted0[4]);
+                Material ContextMat = this.myvm.Jt0Mate.FindFirst(item => this.seted0 != null && item.uniid == this.seted0[4]);
                 if(ContextMat != null && !String.IsNullOrEmpty(ContextRes))
                 {
                     ContextMat.Pos = ContextMat.Pos.Replace("," + ContextRes, "").Replace(ContextRes + ",", "").Replace(ContextRes, "");
@@ -2416,7 +2416,10 @@ namespace PelroLor.UserCtrl
             {
                 if (lastBtn == null) { UpIdx = UpIdx + 1;
                     Button UpIdxOne = GetUpIdx(UpIdx);
-                    editProject(UpIdxOne, e);
+                    if (UpIdxOne != null)
+                    {
+                        editProject(UpIdxOne, e);
+                    }
                 }
                 return;
             }
