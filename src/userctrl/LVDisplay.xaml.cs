@@ -85,7 +85,7 @@ namespace PelroLor.UserCtrl
                     break;
                 }
 
-                myMenu = mySon.Where(item => item.Id.ToString() == myarr[i].ToString());
+                myMenu = mySon.Where(item => item.Id.ToString() == myarr[i].ToString()).ToList();
 
                 if (myMenu != null)
                 {
