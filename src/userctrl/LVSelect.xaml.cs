@@ -125,7 +125,6 @@ namespace PelroLor.UserCtrl
                         ret = GetChecked(ret, item.Children);
                     }
                 }
-                if(ret != "") { break; }
             }
                 
             
