@@ -419,7 +419,7 @@ public partial class MsgOne : Window
 
                 return;
             }
-            double b = img.RenderSize.Width;
+            double b = this.Dispatcher.Invoke(() => img.RenderSize.Width);
             if (b >= 400)
             {
                 this.Dispatcher.Invoke(new System.Action(() =>
