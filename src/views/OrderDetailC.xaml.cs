@@ -222,7 +222,7 @@ namespace PelroLor.Views
             int i = 0;
             while (myvm != null && myvm.RecoverFlag == 1&&i<50)
             {
-                Thread.Sleep(100);
+                await Task.Delay(100);
                 i++;
             }
             if(myvm==null) return;
@@ -692,7 +692,7 @@ namespace PelroLor.Views
             Models.Material[]? rs = null;
             if (mys[0] != null)
             {
-                this.myvm.OrderSave.jt0Mate = ImTools.ArrayTools.Append(myvm.Jt0Mate, mys[0]);
+                this.myvm.OrderSave.jt0Mate = myvm.Jt0Mate;
                 rs = mys[0];
                 if (rs.Length>0)
                 {
@@ -701,7 +701,7 @@ namespace PelroLor.Views
             }
             if (mys[1] != null)
             {
-                this.myvm.OrderSave.jt1Mate = ImTools.ArrayTools.Append(myvm.Jt1Mate, mys[1]);
+                this.myvm.OrderSave.jt1Mate = myvm.Jt1Mate;
                 rs = mys[1];
                 if (rs.Length > 0)
                 {

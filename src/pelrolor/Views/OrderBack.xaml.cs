@@ -187,9 +187,9 @@ namespace PelroLor.Views
         private async void RecoverSet()
         {
             await Task.Yield();
-            for (int j = 0; myvm.RecoverFlag == 1 && j < 50; j++)
+            for (int j = 0; myvm != null && myvm.RecoverFlag == 1 && j < 50; j++)
             {
-                System.Threading.Thread.Sleep(100);
+                await Task.Delay(100);
             }
             if (myvm == null)
             {

@@ -167,11 +167,12 @@ namespace PelroLor.Views
 
             int i = 0;
             if (myvm == null) { return; }
-            while (myvm.RecoverFlag == 1 && i < 50)
+            while (myvm != null && myvm.RecoverFlag == 1 && i < 50)
             {
-                Thread.Sleep(100);
+                await Task.Delay(100);
                 i++;
             };
+            if (myvm == null) { return; }
             //矫治方案
             jtB1 = myvm.jtB1;
             jtB0 = myvm.jtB0;
