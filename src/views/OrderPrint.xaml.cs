@@ -302,7 +302,7 @@ namespace PelroLor.Views
             int waitCount = 0; // 最多等待50次，每次100毫秒
             while (myvm.RecoverFlag==1 && waitCount < 50)
             {
-                Thread.Sleep(100);
+                await Task.Delay(100);
                 waitCount++;
             }
 
@@ -371,7 +371,7 @@ namespace PelroLor.Views
         {
             if (beginBtn != "")
             {
-                Button curbtn = ControlsSearchHelper.GetChildObject<Button>(this, "Btn" + beginBtn);
+                Image curbtn = ControlsSearchHelper.GetChildObject<Image>(this, "Btn" + beginBtn);
                 DrawTooth(curbtn, null);
                 beginBtn = "";
             }
@@ -796,7 +796,7 @@ namespace PelroLor.Views
                 }
                 else
                 {
-                    Button curbtn = ControlsSearchHelper.GetChildObject<Button>(this, "Btn" + Pre + myVal);
+                    Image curbtn = ControlsSearchHelper.GetChildObject<Image>(this, "Btn" + Pre + myVal);
                     DrawTooth(curbtn, null);
                 }
             }
@@ -815,7 +815,7 @@ namespace PelroLor.Views
                 }
                 else
                 {
-                    Button curbtn1 = ControlsSearchHelper.GetChildObject<Button>(this, "Btn" + Pre + myVal);
+                    Image curbtn1 = ControlsSearchHelper.GetChildObject<Image>(this, "Btn" + Pre + myVal);
                     DrawTooth(curbtn1, null);
 
                 }
