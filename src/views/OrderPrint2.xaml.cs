@@ -248,7 +248,7 @@ namespace PelroLor.Views
             int c;
             for (c = 0; myvm.RecoverFlag == 1 && c < 50; c++)
             {
-                Thread.Sleep(100);
+                await Task.Delay(100);
             }
             try
             {
@@ -307,7 +307,7 @@ namespace PelroLor.Views
 		{
             if (beginBtn != "")
             {
-                Button myBtn = ControlsSearchHelper.GetChildObject<Button>(this, "Btn" + beginBtn);
+                Image myBtn = ControlsSearchHelper.GetChildObject<Image>(this, "Btn" + beginBtn);
                 DrawTooth(myBtn, null);
                 beginBtn = "";
             }
@@ -641,7 +641,7 @@ namespace PelroLor.Views
                 }
                 else
                 {
-                    Button myBtne = ControlsSearchHelper.GetChildObject<Button>(this, "Btn" + Pre + myVal);
+                    Image myBtne = ControlsSearchHelper.GetChildObject<Image>(this, "Btn" + Pre + myVal);
                     DrawTooth(myBtne, null);
                 }
             }
@@ -659,7 +659,7 @@ namespace PelroLor.Views
                 }
                 else
                 {
-                    Button myBtnf = ControlsSearchHelper.GetChildObject<Button>(this, "Btn" + Pre + myVal);
+                    Image myBtnf = ControlsSearchHelper.GetChildObject<Image>(this, "Btn" + Pre + myVal);
                     DrawTooth(myBtnf, null);
                 }
             }
