@@ -3,6 +3,7 @@ using PelroLor.Utils;
 using PelroLor.UserCtrl;
 using PelroLor.ViewModels;
 using System;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -14,6 +15,8 @@ namespace PelroLor.Views
     public partial class OrderS : Window
     {
         private OrderSViewModel myvm;
+
+        private readonly ConditionalWeakTable<OrderInfo, string[]> rawText = new ConditionalWeakTable<OrderInfo, string[]>();
 
         public string RetMsg = string.Empty;
 
@@ -98,7 +101,16 @@ namespace PelroLor.Views
                 var k = item.design.nick_name.Length;
                 item.design.nick_name = item.design.nick_name.Substring(0, k >4 ? 4 : k);
             }
+            row.ClearValue(Control.ForegroundProperty);
             row.ToolTip = " 送件日期:" + item.send_time;
+            string[] raw;
+            if (!rawText.TryGetValue(item, out raw))
+            {
+                raw = new[] { item.type, item.status_name };
+                rawText.Add(item, raw);
+            }
+            item.type = raw[0];
+            item.status_name = raw[1];
             item.type = (item.is_urgent == "1" ? "急-" : "") + (item.is_return == "0" ? "正做" : "返工") + (item.type == "1" ? "(全)" : "(设)") + FunctionHelp.GetTestName(item.is_test, item.is_testr, "-");
 
             if (item.is_ask == "1")
