@@ -115,7 +115,7 @@ namespace PelroLor.Views
             if (chi_copy == "1")
             {
                 myvm.SetMat(myStr, goods_name, 1, JtValue, goods_choose[0], goods_choose[1], goods_choose[2], goods_choose[3]);
-                myvm.Jt0Mate[^1].chi_type = chi_type;
+                (JtValue == "1" ? myvm.Jt1Mate : myvm.Jt0Mate)[^1].chi_type = chi_type;
             }
             else
             {
@@ -215,7 +215,7 @@ namespace PelroLor.Views
             var i = 0;
             while (myvm != null && myvm.RecoverFlag == 1 && i < 50)
             {
-                Thread.Sleep(100);
+                await Task.Delay(100);
                 i++;
             }
             if (myvm is null) return;
@@ -631,6 +631,7 @@ namespace PelroLor.Views
                     ListBind();
                     break;
                 case "7":
+                    JtValue = "0";
                     copyProj(mydemand);
                     ListBind();
                     break;
@@ -710,6 +711,7 @@ namespace PelroLor.Views
                     ListBind();
                     break;
                 case "7":
+                    JtValue = "1";
                     copyProj(mydemand);
                     ListBind();
                     break;
@@ -1084,7 +1086,7 @@ namespace PelroLor.Views
             Material[] myprojs = null;
             if (myMates[0] != null)
             {
-                myvm.OrderSave.jt0Mate=ArrayTools.Append<Material>(myvm.Jt0Mate, myMates[0]);
+                myvm.OrderSave.jt0Mate = myvm.Jt0Mate;
                 myprojs = myMates[0];
                 if (myprojs.Length > 0)
                 {
@@ -1094,7 +1096,7 @@ namespace PelroLor.Views
 
             if (myMates[1] != null)
             {
-                myvm.OrderSave.jt1Mate=ArrayTools.Append<Material>(myvm.Jt1Mate, myMates[1]);
+                myvm.OrderSave.jt1Mate = myvm.Jt1Mate;
                 myprojs = myMates[1];
                 if (myprojs.Length > 0)
                 {
