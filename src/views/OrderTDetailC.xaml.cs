@@ -212,7 +212,7 @@ namespace PelroLor.Views
             int num = 0;
             while (myvm != null && myvm.RecoverFlag == 1 && num < 50)
             {
-                Thread.Sleep(100);
+                await Task.Delay(100);
                 num++;
             }
             if (myvm == null)
@@ -707,7 +707,7 @@ namespace PelroLor.Views
 
             if (addItems[0] != null)
             {
-                myvm.OrderSave.jt0Mate = ArrayTools.Append(myvm.Jt0Mate, addItems[0]);
+                myvm.OrderSave.jt0Mate = myvm.Jt0Mate;
                 demand = addItems[0];
                 if (demand.Length != 0)
                 {
@@ -716,7 +716,7 @@ namespace PelroLor.Views
             }
             if (addItems[1] != null)
             {
-                myvm.OrderSave.jt1Mate = ArrayTools.Append(myvm.Jt1Mate, addItems[1]);
+                myvm.OrderSave.jt1Mate = myvm.Jt1Mate;
                 demand = addItems[1];
                 if (demand.Length != 0)
                 {
