@@ -105,6 +105,7 @@ namespace PelroLor.ViewModels
                 if (!string.IsNullOrEmpty(Mypro.add))
                 {
                     Levels = ImTools.ArrayTools.Append(Levels, Mypro);
+                    Mypro.add = "";
                 }
                 if (!SetLevel()) {FunctionHelp.preventSec(parameter.Sender);return;  }
                 FunctionHelp.preventSec(parameter.Sender);
