@@ -258,6 +258,9 @@ namespace PelroLor.Views {
 
                     }
                     myPageT.CloseDeal();                    
+                } else {
+                    FunctionHelp.ShowMsgBox(_r.msg, 2);
+                    return false;
                 }
             } else {
 
@@ -316,6 +319,9 @@ namespace PelroLor.Views {
 
                     }
                     myPageR.CloseDeal();
+                } else {
+                    FunctionHelp.ShowMsgBox(_r.msg, 2);
+                    return false;
                 }
             } else {
 
@@ -380,6 +386,7 @@ namespace PelroLor.Views {
                     myPageD.CloseDeal();
                 } else {
                     FunctionHelp.ShowMsgBox(_r.msg, 2);
+                    return false;
                 }
             } else {
                 //排版设计
