@@ -38,7 +38,7 @@ namespace PelroLor.Views {
         }
         private void Copy_Click(object sender, System.Windows.RoutedEventArgs e) {
             Ok_Click(null, null);
-            chi_copy = 1;
+            if (DialogResult == true) chi_copy = 1;
         }
         private void Ok_Click(object sender, System.Windows.RoutedEventArgs e) {
             if (goods_id == "") {

@@ -49,7 +49,7 @@ namespace PelroLor.Views
         private void Copy_Click(object sender, RoutedEventArgs e)
         {
             Ok_Click(null, null);
-            chi_copy = 1;
+            if (this.DialogResult == true) chi_copy = 1;
         }
         private void Ok_Click(object sender, RoutedEventArgs e)
         {
