@@ -391,7 +391,7 @@ namespace PelroLor.ViewModels
                 return;
             }
             fileName = openFileDg.FileName;
-            string extension = fileName.Substring(fileName.LastIndexOf("."));
+            string extension = System.IO.Path.GetExtension(fileName);
             string fileType = exc.Parameter.ToString();
             string url = "/api/common/upload";
             int myTimeout = 30;
@@ -678,10 +678,10 @@ namespace PelroLor.ViewModels
                                 }
                             }
                             FileKs = OrderUpdate.file_ks;
-                            OrderSaveTmp.clinic_id = orderUpdate.user.id;
+                            OrderSaveTmp.clinic_id = orderUpdate.user?.id ?? OrderSaveTmp.clinic_id;
                             OrderSaveTmp.sid = OrderUpdate.sid;
 
-                            OrderSaveTmp.factory_name = orderUpdate.factory.company;
+                            OrderSaveTmp.factory_name = orderUpdate.factory?.company;
                             OrderSaveTmp.fid = orderUpdate.fid;
                             OrderSaveTmp.fid = orderUpdate.fid;
                             OrderSaveTmp.patient_name = orderUpdate.patient_name;
@@ -798,7 +798,7 @@ namespace PelroLor.ViewModels
                             OrderSaveTmp.file_ks = orderUpdate.file_ks;
                             OrderSaveTmp.file_bs = orderUpdate.file_bs;
                             OrderSaveTmp.color = orderUpdate.color;
-                            OrderSaveTmp.clinic_name = orderUpdate.user.nick_name;
+                            OrderSaveTmp.clinic_name = orderUpdate.user?.nick_name ?? "";
 
                             Jt0Mate = OrderSaveTmp.jt0Mate;
                             Jt1Mate = OrderSaveTmp.jt1Mate;
@@ -809,8 +809,8 @@ namespace PelroLor.ViewModels
 
                         OrderSaveTmp.status = orderUpdate.status;
                         OrderSaveTmp.illegal_design = orderUpdate.illegal_design;
-                        OrderSaveTmp.patient_sex = OrderSaveTmp.patient_sex == "1" ? "男" : "女";
-                        OrderSaveTmp.type = OrderSaveTmp.type == "1" ? "全流程" : "仅设计";
+                        OrderSaveTmp.patient_sex = orderUpdate.patient_sex == "1" ? "男" : "女";
+                        OrderSaveTmp.type = orderUpdate.type == "1" ? "全流程" : "仅设计";
                         checkByStatus();
                         GetClinic(OrderSaveTmp.clinic_name);
                     }
