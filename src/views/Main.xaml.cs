@@ -268,7 +268,7 @@ public partial class Main : Window
                                 await Task.Delay(1000 * 1);
                             }
                             ListMsg[TipsType] = 1;
-                            ResponseMsg(TipsType, myInfor.data);
+                            await ResponseMsg(TipsType, myInfor.data);
                             ListMsg[TipsType] = 0;
                         }
 

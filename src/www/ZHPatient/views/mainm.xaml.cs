@@ -240,7 +240,7 @@ namespace PelroLor.Views
                                 await Task.Delay(1000);
                             }
                             ListMsg[TipsType] = 1;
-                            ResponseMsg(TipsType, myInfor.data);
+                            await ResponseMsg(TipsType, myInfor.data);
                             ListMsg[TipsType] = 0;
                         }
 
