@@ -246,7 +246,7 @@ namespace PelroLor.ViewModels
                 new ComboList { value="3",label="银牌设计师" },
                 new ComboList { value="4",label="黄金设计师" },
                 new ComboList { value="5",label="白金设计师" },
-                new ComboList { value="5",label="钻石设计师" },
+                new ComboList { value="6",label="钻石设计师" },
             };            
 
             IsReset = new ObservableCollection<ComboList>()

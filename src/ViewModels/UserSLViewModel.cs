@@ -238,7 +238,7 @@ namespace PelroLor.ViewModels
                 new ComboList { value = "3", label = "银牌设计师" },
                 new ComboList { value = "4", label = "黄金设计师" },
                 new ComboList { value = "5", label = "白金设计师" },
-                new ComboList { value = "5", label = "钻石设计师" },
+                new ComboList { value = "6", label = "钻石设计师" },
 
             };
             this.IsReset = new ObservableCollection<ComboList>() { new ComboList { value = "0", label = "接单" }, new ComboList { value = "1", label = "休息" }, new ComboList { value = "2", label = "强制休息" } };
