@@ -586,9 +586,9 @@ namespace PelroLor.ViewModels
             }
 
         }
-        public async Task<string> SmsSend()
+        public async Task<string> SmsSend(bool first = true)
         {
-            if (!this.GetSendVal(null))
+            if (first && !this.GetSendVal(null))
             {
                 this.sendVal = "请您尽快上线处理！";
             }
@@ -644,7 +644,7 @@ namespace PelroLor.ViewModels
                 if (tmpChatM2 != null && myRes.code == 0)
                 {
                     MessagesNew = MessagesNew.Remove(tmpChatM2);
-                    SmsSend();
+                    if (first) return await SmsSend(false);
                 }
             }
             catch (Exception ex)

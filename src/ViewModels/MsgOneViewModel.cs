@@ -669,9 +669,9 @@ namespace PelroLor.ViewModels
             }
         }
 
-        public async Task<string> SmsSend()
+        public async Task<string> SmsSend(bool first = true)
         {
-            if (!GetSendVal(null))
+            if (first && !GetSendVal(null))
             {
                 sendVal = "请您尽快上线处理！";
             }
@@ -725,11 +725,11 @@ namespace PelroLor.ViewModels
                 {
                     result = Result.Error("发送失败！" + result.msg);
                 }
-                //增加短信发送失败自循环
+                //增加短信发送失败重发一次
                 if (send1 != null && result.code == 0)
                 {
                     MessagesNew = MessagesNew.Remove<ChatInfo>(send1);
-                    SmsSend();
+                    if (first) return await SmsSend(false);
                 }
             }
             catch (Exception ex)
