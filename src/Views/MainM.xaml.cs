@@ -527,9 +527,9 @@ namespace PelroLor.Views
             {
                 GCTimer.Interval = TimeSpan.FromSeconds(10.0);
                 ResponseMsg("order_tips", null);
-                ResponseMsg("chat_tips", null);
+                ResponseMsg("chat_tips", new BindData { oid = myvm.OId });
                 ResponseMsg("user_tips", null);
-                ResponseMsg("chat_del", null);
+                ResponseMsg("chat_del", new BindData());
             }
         }
         public void RefAlertMsg(string oid,string title)
